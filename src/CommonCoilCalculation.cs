@@ -127,7 +127,7 @@ namespace CalcCoil
         }
         #endregion
 
-        internal static double MassRatioFromVol(double t, FluidType glikolis, double volRatio, int waterPressure)
+        internal static double MassRatioFromVol(double t, FluidType glikolis, double volRatio, int waterPressure = 250000)
         {
             double triu = 1000;
             double kitas = 0;
@@ -148,7 +148,7 @@ namespace CalcCoil
             kitas = GetFluidDensity(20, FluidType.CleanWater, 0, waterPressure);
             return (triu * volRatio) / (kitas + (0.01 * volRatio * (triu - kitas)));
         }
-        internal static double VolRatioFromMass(double t, FluidType glikolis, double massRatio, int waterPressure)
+        internal static double VolRatioFromMass(double t, FluidType glikolis, double massRatio, int waterPressure = 250000)
         {
             double triu = 1000;
             double kitas = 0;
@@ -874,7 +874,7 @@ namespace CalcCoil
                 default: return 123;
             }
         }
-        internal static double GetFluidDensity(double temperature, FluidType glikolis, double mf, int waterPressure)
+        internal static double GetFluidDensity(double temperature, FluidType glikolis, double mf, int waterPressure = 250000)
         {
             double freezingTemp = GetFluidFreezingTemperature(glikolis, mf);
 
@@ -1068,7 +1068,7 @@ namespace CalcCoil
             return totalAirCapacity - sensAirCapacity;
         }
 
-        internal static double TotalWaterCapacity(double massFlowRate, double t1, double t2, FluidType glikolis, double mf, int waterPressure)
+        internal static double TotalWaterCapacity(double massFlowRate, double t1, double t2, FluidType glikolis, double mf, int waterPressure = 250000)
         {
             return massFlowRate * NumMethods.Integrate(t => GetWaterHeatCapacity(t, glikolis, mf, waterPressure), t1, t2, 0.001);
         }
@@ -1077,7 +1077,7 @@ namespace CalcCoil
             return capacity / Math.Abs(NumMethods.Integrate(t => GetWaterHeatCapacity(t, glikolis, mf, waterPressure), t1, t2, 0.001));
         }
 
-        public static double WaterVolFlowFromCapacity(double capacity, double t1, double t2, FluidType glikolis, double mf, int waterPressure)
+        public static double WaterVolFlowFromCapacity(double capacity, double t1, double t2, FluidType glikolis, double mf, int waterPressure = 250000)
         {
             double massFlow = WaterMassFlowFromCapacity(capacity, t1, t2, glikolis, mf, waterPressure);
             double density = GetFluidDensity(t1, glikolis, mf, waterPressure);

@@ -506,7 +506,7 @@ namespace CalcCoil.Coils.Water
             double oneOnK_uA1 = 1.0 / alpha1 * kR;
             double one_Ph = 1.0 / hOS;
             double hK;
-            if ((int)WaterCoilDimensions.GeometryType == (int)CommonCoilCalculation.PricingTypeK.IntegralFins8mmKiellohh2mm)
+            if (WaterCoilDimensions.GeometryType == GeometryType.G0)
             {
                 hK = one_Ph * 0.1957 * Math.Pow(reynolsNumberAir, 0.2126);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using CalcCoil.Coils.Water;
 using CalcCoil.States;
-using CalcCoil.ErrorHandling;
 
 namespace CalcCoil.Coils.Glycol
 {
@@ -59,8 +58,8 @@ namespace CalcCoil.Coils.Glycol
                 if (solutionFound) CalculateRowsCircuits(mode);
                 else
                 {
-                    WaterHeater.ErrorInfo.ErrorCode = ErrCode.CouldNotFindSolution;
-                    WaterCooler.ErrorInfo.ErrorCode = ErrCode.CouldNotFindSolution;
+                    WaterHeater.ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
+                    WaterCooler.ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
                 }
             }
             else if (mode == 3 || mode == 4)
@@ -102,8 +101,8 @@ namespace CalcCoil.Coils.Glycol
             }
             if (!solutionFound)
             {
-                WaterHeater.ErrorInfo.ErrorCode = ErrCode.CouldNotFindSolution;
-                WaterCooler.ErrorInfo.ErrorCode = ErrCode.CouldNotFindSolution;
+                WaterHeater.ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
+                WaterCooler.ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
             }
         }
 
@@ -713,7 +712,7 @@ namespace CalcCoil.Coils.Glycol
             var waterResistance = 1 / innerHOCoilCooler * invAreaRatio;
             var airSideResistance = 1 / externalHOcoef;
             double airsideSlope;
-            if (WaterCooler.WaterCoilDimensions.GeometryType == WaterCoilGeometryType.Type1)
+            if (WaterCooler.WaterCoilDimensions.GeometryType == GeometryType.G0)
             {
                 airsideSlope = airSideResistance * 0.1957 * Math.Pow(reynNumber, 0.2126);
             }
