@@ -12,10 +12,27 @@ if (args.Length == 0)
     return 1;
 }
 string a = args.Length > 1 ? args[1] : "", b = args.Length > 2 ? args[2] : "";
-double[] n = args.Skip(1).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+Func<double[]> numbers = () => args.Skip(1).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
 switch (args[0])
 {
+    case "ExtWaterCalc": Calculations.ExtWaterCalc(ref a); Console.WriteLine(a); break;
+    case "ExtWaterReCalc": Calculations.ExtWaterReCalc(ref a); Console.WriteLine(a); break;
+    case "ExtEvaporatorCalc": Calculations.ExtEvaporatorCalc(ref a); Console.WriteLine(a); break;
+    case "ExtEvaporatorReCalc": Calculations.ExtEvaporatorReCalc(ref a); Console.WriteLine(a); break;
+    case "ExtCondenserCalc": Calculations.ExtCondenserCalc(ref a); Console.WriteLine(a); break;
+    case "ExtCondenserReCalc": Calculations.ExtCondenserReCalc(ref a); Console.WriteLine(a); break;
+    case "AirMixingCalc": Calculations.AirMixingCalc(ref a); Console.WriteLine(a); break;
+    case "ExtPpuCalc": Calculations.ExtPpuCalc(ref a); Console.WriteLine(a); break;
+    case "ExtChangeOverCalc": Calculations.ExtChangeOverCalc(ref a, ref b); Console.WriteLine(a); Console.WriteLine(b); break;
+    case "ExtRunAroundCalc": Calculations.ExtRunAroundCalc(ref a, ref b); Console.WriteLine(a); Console.WriteLine(b); break;
+    case "ExtReversibleCalc": Calculations.ExtReversibleCalc(ref a, ref b); Console.WriteLine(a); Console.WriteLine(b); break;
+    case "AirMixCalc":
+        double[] m = numbers();
+        Calculations.AirMixCalc(m[0], m[1], m[2], m[3], m[4], m[5], (int)m[6], out double q3, out double h3, out double x3, out double t3, out double rh3);
+        Console.WriteLine($"q3={q3}; h3={h3}; x3={x3}; t3={t3}; rh3={rh3}");
+        break;
     case "DorlaniaPPULCHX":
+        double[] n = numbers();
         var lchx = new DorlaniaPPULCHX(n[0], n[1], n[2], (int)n[3], (int)n[4], (int)n[5]);
         Console.WriteLine($"PPUCode={lchx.PPUCode}; Kvs={lchx.Kvs}; Authority={lchx.Authority}; FinalValvePD={lchx.FinalValvePD}; " +
             $"SecCircuitPD={lchx.SecCircuitPD}; SafetyOnPressure={lchx.SafetyOnPressure}; PumpCodeName={lchx.PumpCodeName}; PumpDN={lchx.PumpDN}; " +

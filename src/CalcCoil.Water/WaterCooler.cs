@@ -613,7 +613,7 @@ namespace CalcCoil.Coils.Water
                 }
             }
             double dryCapacity = UsageDataWater.AirMassFlowrate * (InputData.AirParametersIn.Enthalpy - Math.Min(CoolProp.HAPropsSI("Hda", "T", 273.15 + (double)InputData.WaterParametersIn.Temperature, "R", 1.0, "P", UsageDataWater.AtmPressure), CoolProp.HAPropsSI("Hda", "T", 273.15 + (double)InputData.WaterParametersIn.Temperature, "Tdp", InputData.AirParametersIn.DewPointTemperature + 273.15, "P", UsageDataWater.AtmPressure)));
-            _pmax = 0.5 * Math.Min(_pmax, dryCapacity);
+            _pmax = Math.Min(_pmax, dryCapacity);
             _pmin = 0.5 * _pmax;
             _calculatedMaxCapacity = NumMethods.RootFinding((x) => maxCapacityCalcHelper(UsageDataWater.RowsNumber, UsageDataWater.CircuitsNumber, x, false), 0.5 * _pmin, _pmax, 0.001, true);
             maxCapacityCalcHelper(UsageDataWater.RowsNumber, UsageDataWater.CircuitsNumber, _calculatedMaxCapacity, false);
