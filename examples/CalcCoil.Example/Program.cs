@@ -3,6 +3,9 @@ using System;
 using System.Globalization;
 using System.Linq;
 using CalcCoil;
+using CalcCoil.Coils.Water;
+using CalcCoil.Dimensions;
+using CalcCoil.States;
 
 CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
@@ -30,6 +33,18 @@ switch (args[0])
         double[] m = numbers();
         Calculations.AirMixCalc(m[0], m[1], m[2], m[3], m[4], m[5], (int)m[6], out double q3, out double h3, out double x3, out double t3, out double rh3);
         Console.WriteLine($"q3={q3}; h3={h3}; x3={x3}; t3={t3}; rh3={rh3}");
+        break;
+    case "WaterPrice":
+        // finned height mm, finned length mm, fin pitch mm, rows, circuits, connection size in
+        double[] w = numbers();
+        var heater = new WaterHeater();
+        heater.SetInputData(new InputData(new AirParameters(80, 0), new AirParameters(), new WaterParameters(70), new WaterParameters()),
+            new UsageDataWater(3000, 70, rowsNumber: (int)w[3], circuitsNumber: (int)w[4]),
+            new WaterCoilDimensions(GeometryType.G1, w[2], (int)w[0], (int)w[1], connectionSize: w[5]));
+        string nomenclature = "";
+        double price = 0, productionTime = 0;
+        heater.ExtPriceCalculation(ref nomenclature, ref price, ref productionTime);
+        Console.WriteLine($"nomenclature={nomenclature}; price={price}; productionTime={productionTime}");
         break;
     case "DorlaniaPPULCHX":
         double[] n = numbers();
