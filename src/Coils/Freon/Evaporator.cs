@@ -589,13 +589,13 @@ namespace CalcCoil.Coils.Freon
             {
                 humRatioOut = CommonCoilCalculation.GetHumidityRatio((double)InputData.AirParametersOut.Temperature.Value, 100.0, UsageDataFreon.AtmPressure);
                 _pmin = 0.1 * CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
-                _pmax = 0.5 * CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersOut.Temperature.Value, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
+                _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersOut.Temperature.Value, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
             }
             else
             {
                 humRatioOut = CommonCoilCalculation.GetHumidityRatio(UsageDataFreon.EvaporationTemperature + 3, 100.0, UsageDataFreon.AtmPressure);
                 _pmin = 0.1 * CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, UsageDataFreon.EvaporationTemperature + 3, (double)InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
-                _pmax = 0.5 * CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, UsageDataFreon.EvaporationTemperature + 3, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
+                _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, UsageDataFreon.EvaporationTemperature + 3, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
             }
             _calculatedMaxCapacity = NumMethods.RootFinding(x => maxCapacityCalcHelper(UsageDataFreon.RowsNumber, UsageDataFreon.CircuitsNumber, x, false), _pmin, _pmax);
             maxCapacityCalcHelper(UsageDataFreon.RowsNumber, UsageDataFreon.CircuitsNumber, _calculatedMaxCapacity, false);
