@@ -3,6 +3,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using CalcCoil;
+using CalcCoil.Coils.Freon;
 using CalcCoil.Coils.Water;
 using CalcCoil.Dimensions;
 using CalcCoil.States;
@@ -45,6 +46,21 @@ switch (args[0])
         double price = 0, productionTime = 0;
         heater.ExtPriceCalculation(ref nomenclature, ref price, ref productionTime);
         Console.WriteLine($"nomenclature={nomenclature}; price={price}; productionTime={productionTime}");
+        break;
+    case "CondenserPrice":
+        // inlet and outlet header outside diameters, mm, of a rated 600 x 1000 mm, 4-row, 10-circuit R410A condenser
+        double[] sizes = numbers();
+        var condenser = new Condenser();
+        condenser.SetInputData(new InputData(new AirParameters(80, 5), new AirParameters(), null, null),
+            new UsageDataFreon(3000, 0, 45, 70, 3, 0, RefrigerantType.R410A, hydraulicPressureDrop: 30, airOutTemp: 30, rowsNumber: 4, circuitsNumber: 10,
+                _circuitsPerSteps: new[] { 10, 0, 0, 0, 0, 0 }),
+            new FreonCoilDimensions(GeometryType.G1, 600, 1000, finPitch: 2.5, inletHeaderSize: new[] { 2, 0, 0, 0, 0, 0 }, outletHeaderSize: new[] { 1, 0, 0, 0, 0, 0 }));
+        condenser.CalculateFixed();
+        string condenserName = "";
+        double condenserPrice = 0, condenserTime = 0;
+        condenser.ExtPriceCalculationCond(new[] { sizes[0], 0, 0, 0, 0, 0 }, new[] { sizes[1], 0, 0, 0, 0, 0 }, ref condenserName, ref condenserPrice, ref condenserTime);
+        Console.WriteLine($"rated: {condenser.ErrorInfo.ErrorCode}; {condenser.FreonResults.CoilNomenclature}; {condenser.FreonResults.CalculatedPrice}");
+        Console.WriteLine($"nomenclature={condenserName}; price={condenserPrice}; productionTime={condenserTime}");
         break;
     case "DorlaniaPPULCHX":
         double[] n = numbers();

@@ -193,7 +193,7 @@ namespace CalcCoil.Coils.Freon
 
             double maxTheoreticalCapacity = 0.98 * UsageDataFreon.AirMassFlowrate * 0.5 * (InputData.AirParametersIn.SpecHeatCapacity + InputData.AirParametersOut.SpecHeatCapacity) *
                 (UsageDataFreon.RefrCycle.Point3ss.Temperature - (double)InputData.AirParametersIn.Temperature - 0.1) *
-                ((UsageDataFreon.RefrCycle.Point23.Enthalpy - UsageDataFreon.RefrCycle.Point3ss.Enthalpy) /
+                ((UsageDataFreon.RefrCycle.Point23.Enthalpy - UsageDataFreon.RefrCycle.Point4.Enthalpy) /
                 (UsageDataFreon.RefrCycle.Point3ss.Enthalpy - UsageDataFreon.RefrCycle.Point4.Enthalpy));
 
             double minCapacity = 0.2 * maxTheoreticalCapacity;
