@@ -1353,7 +1353,7 @@ namespace CalcCoil
             input = new InputData(new AirParameters(rhAirIn, tAirIn), new AirParameters(), null, null);
 
             usage = new UsageDataFreon(airVolFlowrate, 0.0, tCondOut, tFreonConfOut, tFreonCondIn, 0.0, (RefrigerantType)refrigType, refrStepsConfiguration, null, resCapacity, _airOutParameterType == 0 ? (double?)parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
-            dimensions = new FreonCoilDimensions((GeometryType)geomType, 500, 500, 0, 0, finPitch, ppuPd, connectSize, connectLength, null, null, null, null, (CoilType)coilType, foilType);
+            dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, ppuPd, connectSize, connectLength, null, null, null, null, (CoilType)coilType, foilType);
 
             con.SetInputData(input, usage, dimensions);
 

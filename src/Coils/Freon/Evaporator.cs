@@ -585,7 +585,7 @@ namespace CalcCoil.Coils.Freon
         {
             double origCapacity = UsageDataFreon.CoilCapacity;
             double humRatioOut;
-            if (UsageDataFreon.AirOutTemp.HasValue)
+            if (airInputParameter == InputtedParameterType.AirTemperature)
             {
                 humRatioOut = CommonCoilCalculation.GetHumidityRatio((double)InputData.AirParametersOut.Temperature.Value, 100.0, UsageDataFreon.AtmPressure);
                 _pmin = 0.1 * CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
