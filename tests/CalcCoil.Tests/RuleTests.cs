@@ -1,0 +1,109 @@
+using System;
+using CalcCoil.Coils.Freon;
+using CalcCoil.Coils.Water;
+using CalcCoil.Dimensions;
+using CalcCoil.States;
+using Xunit;
+
+namespace CalcCoil.Tests
+{
+    public class NumMethodsTests
+    {
+        [Fact]
+        public void NarrowGuessIsWidenedAndMissingRootIsMinusHundred()
+        {
+            Assert.Equal(7.5, NumMethods.RootFinding(x => x - 7.5, 0, 1, 1e-6, false), 5);
+            Assert.Equal(-100, NumMethods.RootFinding(x => x * x + 1, -1, 1, 1e-6, false));
+        }
+
+        [Fact]
+        public void PhysicalBracketIsKeptAndMayBeReversed()
+        {
+            Assert.Equal(2, NumMethods.RootFinding(x => x - 7.5, 0, 2));
+            Assert.Equal(Math.Sqrt(2), NumMethods.RootFinding(x => x * x - 2, 3, 0, 1e-8), 7);
+        }
+
+        [Fact]
+        public void IntegralIsSignedByDirection()
+        {
+            Assert.Equal(8.0 / 3, NumMethods.Integrate(x => x * x, 0, 2, 1e-6), 6);
+            Assert.Equal(-8.0 / 3, NumMethods.Integrate(x => x * x, 2, 0, 1e-6), 6);
+            Assert.Equal(0, NumMethods.Integrate(x => 1 / x, 3, 3, 1e-6));
+        }
+
+        [Fact]
+        public void DerivativeIsExactForQuartics()
+        {
+            Assert.Equal(32, NumMethods.DerivativeOh4Central1(x => Math.Pow(x, 4), 2, 0.1), 9);
+        }
+    }
+
+    public class RefrigerantCycleTests
+    {
+        static T Coil<T>(double hotGas, double pd) where T : FreonCoil, new()
+        {
+            var coil = new T();
+            coil.SetInputData(new InputData(new AirParameters(50, 28), new AirParameters(), null, null),
+                new UsageDataFreon(3000, 5, 45, hotGas, 3, 5, RefrigerantType.R410A, hydraulicPressureDrop: pd, coilCapacity: 20),
+                new FreonCoilDimensions(GeometryType.G1, 600, 1000, finPitch: 2.5));
+            return coil;
+        }
+
+        [Fact]
+        public void EvaporatorPointsFollowThePressureDrop()
+        {
+            var cycle = new RefrigerantCycleEvaporator(Coil<Evaporator>(0, 0), 40);
+            RefrigerantPoint p5 = cycle.Point5, p61 = cycle.Point61;
+            double x = cycle.xActualQuality;
+
+            Assert.Equal(0.4, p5.Pressure - p61.Pressure, 9);
+            Assert.Equal(5, cycle.Point6ss.Temperature, 3);
+            Assert.Equal(10, p61.Temperature, 3);
+            Assert.Equal(cycle.Point4.Enthalpy, p5.Enthalpy, 6);
+            Assert.InRange(x, 0.001, 0.999);
+            Assert.Equal(1, cycle.Point5.CapacityPart + cycle.Point6ss.CapacityPart, 9);
+
+            cycle.EvaporatorCycleFix(80);
+            Assert.True(cycle.Point5.Temperature > p5.Temperature);
+            cycle.EvaporatorCycleFix(40);
+            Assert.Equal(p5.Temperature, cycle.Point5.Temperature, 12);
+            Assert.Equal(x, cycle.xActualQuality, 12);
+        }
+
+        [Fact]
+        public void CondenserZonesShareTheDutyAndHotGasIsFormedWhenNotGiven()
+        {
+            var given = new RefrigerantCycleCondenser(Coil<Condenser>(70, 0), 30, 0.15, 0.8, 0.05);
+            var formed = new RefrigerantCycleCondenser(Coil<Condenser>(0, 0), 30, 0.15, 0.8, 0.05);
+
+            Assert.Equal(70, given.Point23.Temperature, 6);
+            Assert.Equal(45, given.Point3ss.Temperature, 3);
+            Assert.Equal(given.Point4s.Temperature - 3, given.Point4.Temperature, 6);
+            Assert.Equal(0.3, given.Point23.Pressure - given.Point4.Pressure, 9);
+            Assert.Equal(1, given.Point23.CapacityPart + given.Point3ss.CapacityPart + given.Point4s.CapacityPart, 9);
+            Assert.True(formed.Point23.Temperature > formed.Point3ss.Temperature + 3);
+        }
+    }
+
+    public class InputCheckTests
+    {
+        [Fact]
+        public void MistakesInTheInputGiveTheirCodes()
+        {
+            // air out within 3 K of the water in
+            string heater = "600;1;1000;1;2.5;0;3000;0;80;68;0;70;50;0;20;0;0;1;0;40;150;1;0;0;0;0;0;0;0;10;0;101325;0;0";
+            Calculations.ExtWaterCalc(ref heater);
+            Assert.StartsWith("249;", heater);
+
+            // cooler water leaving colder than it enters
+            string cooler = "600;1;1000;1;2.5;0;3000;28;50;18;0;7;5;0;30;0;0;1;0;40;150;0;0;0;0;0;0;0;0;10;0;101325;0;0";
+            Calculations.ExtWaterCalc(ref cooler);
+            Assert.StartsWith("212;", cooler);
+
+            // step capacities that do not add up to the coil capacity
+            string evaporator = "900;1;1500;1;2.5;0;6000;28;50;40;1;5;45;3;5;50;0;1;20;10;0;0;0;0;1;0;40;150;0;0;1;0;0;0;10;0;101325;0;0";
+            Calculations.ExtEvaporatorCalc(ref evaporator);
+            Assert.StartsWith("237;", evaporator);
+        }
+    }
+}
