@@ -11,13 +11,24 @@ namespace CalcCoil.Tests
         [Fact]
         public void LiquidCoupledPairGetsValveAndPumpWithinAuthority()
         {
-            var ppu = new DorlaniaPPULCHX(3000, 20, 30, 1, 1, 0);
+            // 1.5 m3/h through 15 kPa: Kv 3.87, valve Kvs 4 drops 100 * (1.5 / 4)^2 = 14.06 kPa against 10 kPa of the coil
+            var ppu = new DorlaniaPPULCHX(1500, 10, 15, 0, 1, 1);
 
             Assert.Equal(0, ppu.ErrorCode);
-            Assert.StartsWith("PPU-LCHX", ppu.PPUCode);
-            Assert.InRange(ppu.Authority, 0.3, 0.8);
-            Assert.Equal("MHIL 302", ppu.PumpCodeName);
+            Assert.Equal(4, ppu.Kvs);
+            Assert.Equal(14.0625, ppu.FinalValvePD, 9);
+            Assert.Equal(14.0625 / 24.0625, ppu.Authority, 9);
+            Assert.Equal("PPU-LCHX-FQ-L-20-MHIL 302", ppu.PPUCode);
             Assert.True(ppu.SafetyOnPressure > 0);
+        }
+
+        [Fact]
+        public void LiquidCoupledPairWithoutPumpForTheHeadIsRefused()
+        {
+            var ppu = new DorlaniaPPULCHX(30000, 150, 150, 1, 1, 0);
+
+            Assert.Equal(243, ppu.ErrorCode);
+            Assert.Equal("No pump delivers the needed head at this flow.", ppu.ErrorMessage);
         }
 
         [Fact]
