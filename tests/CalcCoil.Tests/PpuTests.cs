@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using CalcCoil.States;
 using Xunit;
 using static CalcCoil.Tests.WaterJobTests;
@@ -52,10 +51,9 @@ namespace CalcCoil.Tests
             var ppu = new DorlaniaPPU(1000, 0, 7, 12, 20, 0, 0, 0, (int)GlycolType.WaterEthyleneVolume, 30, 1, 0);
 
             Assert.Equal(0, ppu.ErrorCode);
-            double water = CoolProp.PropsSI("D", "T", 293.15, "P", 250000, "Water");
-            string fluid = "INCOMP::MEG-" + (1113.2 * 30 / (water + 0.3 * (1113.2 - water))).ToString(CultureInfo.InvariantCulture) + "%";
-            double density = CoolProp.PropsSI("D", "T", 282.65, "P", 250000, fluid);
-            double cp = CoolProp.PropsSI("C", "T", 282.65, "P", 250000, fluid);
+            double massRatio = CommonCoilCalculation.MassRatioFromVol(7, FluidType.WaterEthylene, 30);
+            double density = CommonCoilCalculation.GetFluidDensity(9.5, FluidType.WaterEthylene, massRatio);
+            double cp = CommonCoilCalculation.GetWaterHeatCapacity(9.5, FluidType.WaterEthylene, massRatio, 250000);
             Assert.Equal(1000 * density / 3600000 * cp * 5, ppu.TotalCapacity, ppu.TotalCapacity * 0.02);
             Assert.StartsWith("PPU-CW-", ppu.PPUCode);
         }

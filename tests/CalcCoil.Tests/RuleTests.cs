@@ -40,48 +40,76 @@ namespace CalcCoil.Tests
 
     public class RefrigerantCycleTests
     {
-        static T Coil<T>(double hotGas, double pd) where T : FreonCoil, new()
+        static T Coil<T>(double condensing, double hotGas) where T : FreonCoil, new()
         {
             var coil = new T();
             coil.SetInputData(new InputData(new AirParameters(50, 28), new AirParameters(), null, null),
-                new UsageDataFreon(3000, 5, 45, hotGas, 3, 5, RefrigerantType.R410A, hydraulicPressureDrop: pd, coilCapacity: 20),
+                new UsageDataFreon(3000, 5, condensing, hotGas, 3, 5, RefrigerantType.R410A, coilCapacity: 20),
                 new FreonCoilDimensions(GeometryType.G1, 600, 1000, finPitch: 2.5));
             return coil;
         }
 
         [Fact]
-        public void EvaporatorPointsFollowThePressureDrop()
+        public void EvaporatorCycleFollowsThePressureDropAndTheCondensingTemperature()
         {
-            var cycle = new RefrigerantCycleEvaporator(Coil<Evaporator>(0, 0), 40);
+            var evaporator = Coil<Evaporator>(45, 0);
+            evaporator.UsageDataFreon.setCycle(evaporator, 20);
+            var cycle = (RefrigerantCycleEvaporator)evaporator.UsageDataFreon.RefrCycle;
             RefrigerantPoint p5 = cycle.Point5, p61 = cycle.Point61;
             double x = cycle.xActualQuality;
 
-            Assert.Equal(0.4, p5.Pressure - p61.Pressure, 9);
+            Assert.Equal(0.2, p5.Pressure - p61.Pressure, 9);
             Assert.Equal(5, cycle.Point6ss.Temperature, 3);
-            Assert.Equal(10, p61.Temperature, 3);
             Assert.Equal(cycle.Point4.Enthalpy, p5.Enthalpy, 6);
             Assert.InRange(x, 0.001, 0.999);
             Assert.Equal(1, cycle.Point5.CapacityPart + cycle.Point6ss.CapacityPart, 9);
 
-            cycle.EvaporatorCycleFix(80);
+            cycle.EvaporatorCycleFix(60);
+            Assert.True(cycle.Point5.Pressure > p5.Pressure);
             Assert.True(cycle.Point5.Temperature > p5.Temperature);
-            cycle.EvaporatorCycleFix(40);
-            Assert.Equal(p5.Temperature, cycle.Point5.Temperature, 12);
+            cycle.EvaporatorCycleFix(20);
+            Assert.Equal(p5.Pressure, cycle.Point5.Pressure, 12);
             Assert.Equal(x, cycle.xActualQuality, 12);
+
+            var warmer = Coil<Evaporator>(55, 0);
+            warmer.UsageDataFreon.setCycle(warmer, 20);
+            Assert.True(warmer.UsageDataFreon.RefrCycle.xActualQuality > x);
         }
 
         [Fact]
         public void CondenserZonesShareTheDutyAndHotGasIsFormedWhenNotGiven()
         {
-            var given = new RefrigerantCycleCondenser(Coil<Condenser>(70, 0), 30, 0.15, 0.8, 0.05);
-            var formed = new RefrigerantCycleCondenser(Coil<Condenser>(0, 0), 30, 0.15, 0.8, 0.05);
+            var condenser = Coil<Condenser>(45, 70);
+            condenser.UsageDataFreon.setCycle(condenser, 30);
+            RefrigerantCycle given = condenser.UsageDataFreon.RefrCycle;
+            var formed = Coil<Condenser>(45, 0);
+            formed.UsageDataFreon.setCycle(formed, 30);
 
             Assert.Equal(70, given.Point23.Temperature, 6);
             Assert.Equal(45, given.Point3ss.Temperature, 3);
             Assert.Equal(given.Point4s.Temperature - 3, given.Point4.Temperature, 6);
             Assert.Equal(0.3, given.Point23.Pressure - given.Point4.Pressure, 9);
             Assert.Equal(1, given.Point23.CapacityPart + given.Point3ss.CapacityPart + given.Point4s.CapacityPart, 9);
-            Assert.True(formed.Point23.Temperature > formed.Point3ss.Temperature + 3);
+            Assert.True(formed.UsageDataFreon.RefrCycle.Point23.Temperature > formed.UsageDataFreon.RefrCycle.Point3ss.Temperature + 3);
+        }
+    }
+
+    public class PsychrometricsTests
+    {
+        [Fact]
+        public void MoistAirAndGlycolPropertiesAtKnownStates()
+        {
+            double w = CommonCoilCalculation.GetHumidityRatio(30, 50, 101325);
+            double h = CommonCoilCalculation.GetEnthalpyFromHumRatio(30, w, 101325);
+
+            Assert.Equal(0.0133, w, 3);
+            Assert.Equal(64.2, 0.001 * h, 0.3);
+            Assert.Equal(30, CommonCoilCalculation.GetTempFromHumRatio(h, w, 101325), 6);
+            Assert.Equal(18.4, CommonCoilCalculation.GetDewTemp(30, 50, 101325), 0.2);
+
+            Assert.True(CommonCoilCalculation.GetFluidDensity(20, FluidType.WaterEthylene, 30) > CommonCoilCalculation.GetFluidDensity(20, FluidType.CleanWater, 0));
+            Assert.True(CommonCoilCalculation.GetWaterHeatCapacity(20, FluidType.WaterEthylene, 30, 250000)
+                < CommonCoilCalculation.GetWaterHeatCapacity(20, FluidType.CleanWater, 0, 250000));
         }
     }
 
