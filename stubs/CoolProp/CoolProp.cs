@@ -68,8 +68,6 @@ public static class CoolProp
         {
             case "Hda": case "H": return "H";
             case "D": case "Tdp": return "Tdp";
-            case "Tdb": return "T";
-            case "RH": return "R";
             default: return n;
         }
     }
@@ -131,7 +129,6 @@ public static class CoolProp
         {
             if (output == "pcrit") return r.Pc;
             if (output == "molemass") return r.M;
-            if (output == "Tcrit") return r.Tc;
         }
         else if (output == "T_FREEZE")
         {
@@ -230,7 +227,6 @@ public static class CoolProp
                 case "C": return Cp(t, p, liquid);
                 case "V": return Viscosity(t, liquid);
                 case "L": return Conductivity(t, liquid);
-                case "Prandtl": return Cp(t, p, liquid) * Viscosity(t, liquid) / Conductivity(t, liquid);
                 case "I": return SurfaceTension(t);
             }
             throw new ArgumentException("PropsSI: unsupported output " + output);
