@@ -102,20 +102,21 @@ namespace CalcCoil.States
     {
         public RefrigerantCycleEvaporator(FreonCoil koilas, double hydrPd) : base(koilas)
         {
-            EvaporatorCycleFix(hydrPd);
-        }
-
-        public void EvaporatorCycleFix(double hydrPd)
-        {
             double condensingPressure = SaturationPressure(usageData.CondensationTemperature);
             Point4 = usageData.Subcooling > 0
                 ? AtPT(condensingPressure, usageData.CondensationTemperature - usageData.Subcooling)
                 : Saturated(condensingPressure, 0);
+            Point6ss = Saturated(SaturationPressure(usageData.EvaporationTemperature), 1);
+            Point61 = AtPT(Point6ss.Pressure, Point6ss.Temperature + usageData.Superheating);
+            EvaporatorCycleFix(hydrPd);
+        }
 
-            double outletPressure = SaturationPressure(usageData.EvaporationTemperature);
-            double inletPressure = outletPressure + 0.01 * hydrPd;
-            Point6ss = Saturated(outletPressure, 1);
-            Point61 = AtPT(outletPressure, Point6ss.Temperature + usageData.Superheating);
+        /// <summary>
+        /// Slėgio kritimas keičia tik įėjimo taškus (5, 5s); skystis prieš droseliavimą ir išėjimas nuo jo nepriklauso
+        /// </summary>
+        public void EvaporatorCycleFix(double hydrPd)
+        {
+            double inletPressure = Point6ss.Pressure + 0.01 * hydrPd;
             Point5s = Saturated(inletPressure, 0);
             var inletVapour = Saturated(inletPressure, 1);
             xActualQuality = Math.Min(Math.Max((Point4.Enthalpy - Point5s.Enthalpy) / (inletVapour.Enthalpy - Point5s.Enthalpy), 0.001), 0.998);

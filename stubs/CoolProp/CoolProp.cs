@@ -41,7 +41,7 @@ public static class CoolProp
         else
         {
             w = inp["W"];
-            double pw = p * w / (Eps + w), r = inp["R"];
+            double pw = VapourPressure(w, p), r = inp["R"];
             t = Bisect(x => PwsAir(x) * r - pw, 150, 500);
         }
 
@@ -49,12 +49,12 @@ public static class CoolProp
         {
             case "T": return t;
             case "W": return w;
-            case "R": return p * w / (Eps + w) / PwsAir(t);
+            case "R": return VapourPressure(w, p) / PwsAir(t);
             case "H": return Enthalpy(t, w);
             case "cp": return 1006 + 1860 * w;
             case "Vha": return Rda * t * (1 + w / Eps) / p / (1 + w);
             case "Tdp":
-                double pwv = p * w / (Eps + w);
+                double pwv = VapourPressure(w, p);
                 return Bisect(x => PwsAir(x) - pwv, 150, 500);
             case "M": return 1.458e-6 * Math.Pow(t, 1.5) / (t + 110.4);
             case "K": return 2.64638e-3 * Math.Pow(t, 1.5) / (t + 245.4 * Math.Pow(10, -12 / t));
@@ -76,6 +76,11 @@ public static class CoolProp
     {
         double t = tk - 273.15;
         return 1006 * t + w * (2501000 + 1860 * t);
+    }
+
+    static double VapourPressure(double w, double p)
+    {
+        return p * w / (Eps + w);
     }
 
     static double HumRatio(double pw, double p)
