@@ -9,7 +9,7 @@ namespace CalcCoil
     {
         /// <summary>
         /// Brent'o metodu randa f(x) = 0 intervale [a, b] (x tikslumu tol).
-        /// fixedInterval = true: intervalas yra fizinės ribos; jei ženklas nesikeičia, grąžinamas galas su mažesniu |f|.
+        /// fixedInterval = true: intervalas yra pirmas spėjimas; jei ženklas nesikeičia, ieškoma už galo su mažesniu |f| keliais plečiančiais žingsniais, o neradus grąžinamas tas galas.
         /// fixedInterval = false: intervalas yra siauras spėjimas; jis plečiamas, kol ženklas pasikeičia, o jei taip ir neranda - grąžina -100.
         /// </summary>
         public static double RootFinding(Func<double, double> f, double a, double b, double tol = 0.001, bool fixedInterval = true)
@@ -30,7 +30,16 @@ namespace CalcCoil
             }
             else if (!(fa * fb <= 0))
             {
-                return double.IsNaN(fb) || Math.Abs(fa) < Math.Abs(fb) ? a : b;
+                bool nearA = double.IsNaN(fb) || Math.Abs(fa) < Math.Abs(fb);
+                double x = nearA ? a : b, fx = nearA ? fa : fb, step = nearA ? a - b : b - a, near = x;
+                for (int i = 0; i < 6 && !(fa * fb <= 0); i++, step *= 2)
+                {
+                    a = x; fa = fx;
+                    b = x + step; fb = f(b);
+                    if (double.IsNaN(fb)) break;
+                    x = b; fx = fb;
+                }
+                if (!(fa * fb <= 0)) return near;
             }
             if (fa == 0) return a;
             if (fb == 0) return b;

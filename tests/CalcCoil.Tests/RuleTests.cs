@@ -17,9 +17,12 @@ namespace CalcCoil.Tests
         }
 
         [Fact]
-        public void PhysicalBracketIsKeptAndMayBeReversed()
+        public void GuessedIntervalIsSearchedPastTheNearerEndAndMayBeReversed()
         {
-            Assert.Equal(2, NumMethods.RootFinding(x => x - 7.5, 0, 2));
+            Assert.Equal(7.5, NumMethods.RootFinding(x => x - 7.5, 0, 2, 1e-6), 5);
+            // a step may land where the caller maps NaN to -1000: the root is still the real crossing before it
+            Assert.Equal(5, NumMethods.RootFinding(x => x < 6 ? 5 - x : -1000, 0, 2, 1e-6), 5);
+            Assert.Equal(1, NumMethods.RootFinding(x => x * x + 1, 1, 2));
             Assert.Equal(Math.Sqrt(2), NumMethods.RootFinding(x => x * x - 2, 3, 0, 1e-8), 7);
         }
 
