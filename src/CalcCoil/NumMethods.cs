@@ -30,14 +30,13 @@ namespace CalcCoil
             }
             else if (!(fa * fb <= 0))
             {
-                bool nearA = double.IsNaN(fb) || Math.Abs(fa) < Math.Abs(fb);
-                double x = nearA ? a : b, fx = nearA ? fa : fb, step = nearA ? a - b : b - a, near = x;
-                for (int i = 0; i < 6 && !(fa * fb <= 0); i++, step *= 2)
+                if (double.IsNaN(fb) || Math.Abs(fa) < Math.Abs(fb))
+                    (a, fa, b, fb) = (b, fb, a, fa);
+                double near = b, step = b - a;
+                for (int i = 0; i < 6 && !(fa * fb <= 0) && !double.IsNaN(fb); i++, step *= 2)
                 {
-                    a = x; fa = fx;
-                    b = x + step; fb = f(b);
-                    if (double.IsNaN(fb)) break;
-                    x = b; fx = fb;
+                    a = b; fa = fb;
+                    b += step; fb = f(b);
                 }
                 if (!(fa * fb <= 0)) return near;
             }
