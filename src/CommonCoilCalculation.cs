@@ -650,7 +650,7 @@ namespace CalcCoil
                 {
                     bendMinusC = (int)angleHeightAABB[j, 1];
                 }
-                else if (angleHeightAABB[j, 0] == bottomSideHeight)
+                if (angleHeightAABB[j, 0] == bottomSideHeight)
                 {
                     bendPlusC = (int)angleHeightAABB[j, 1];
                 }

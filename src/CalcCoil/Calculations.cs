@@ -1671,6 +1671,9 @@ namespace CalcCoil
 
             var waterParameter = Convert.ToDouble(ss[12]);
 
+            _tWaterOut = null;
+            _fluidFlowrate = 0;
+
             if (Convert.ToInt32(ss[13]) == 0)
             {
                 _tWaterOut = waterParameter;

@@ -24,7 +24,7 @@ namespace CalcCoil
         private static readonly double[] ElHeaterPrices = { 78, 78, 78, 78, 78, 78, 78, 78, 78, 78, 78 };
 
         private static readonly string[] PumpNames = { "MHIL 302", "MHI 403", "MHI 803", "MHI 1603", "MVI 3202" };
-        private static readonly double[] PumpPrices = { 187, 220, 249, 3332, 846 };
+        private static readonly double[] PumpPrices = { 187, 220, 249, 333.2, 846 };
         private static readonly double[] FreqConverterPrices = { 159, 159, 177, 215, 257 };
 
         private static readonly int[] DNlist = { 15, 15, 15, 20, 25, 32, 40, 50, 65, 80, 100 };

@@ -19,6 +19,11 @@ namespace CalcCoil.Tests
             Assert.Equal(14.0625 / 24.0625, ppu.Authority, 9);
             Assert.Equal("PPU-LCHX-FQ-L-20-MHIL 302", ppu.PPUCode);
             Assert.True(ppu.SafetyOnPressure > 0);
+
+            // 20 m3/h takes the fourth pump: its price, its frequency converter, the fittings and the margin
+            ppu = new DorlaniaPPULCHX(20000, 20, 30, 0, 1, 0);
+            Assert.Equal("MHI 1603", ppu.PumpCodeName);
+            Assert.Equal((333.2 + 215 + 112.63032900834105 + 40) * 1.6, ppu.PrimeCost, 9);
         }
 
         [Fact]

@@ -116,6 +116,18 @@ namespace CalcCoil.Tests
         }
     }
 
+    public class ManifoldTests
+    {
+        [Fact]
+        public void EqualTopAndBottomAnglesBothCountTheirBend()
+        {
+            // 3 rows, 42 mm header: both sides drilled at 15°, x0 = xp0 = round((21 + 16) * sin 15°, 1) = 9.6 mm
+            int[] collector = CommonCoilCalculation.ManifoldDimensions(0, 0.042, false, 3, 10, 0, 15);
+
+            Assert.Equal(new[] { 0, 30, 71, 29, 130 }, collector);
+        }
+    }
+
     public class InputCheckTests
     {
         [Fact]

@@ -233,7 +233,7 @@ namespace CalcCoil.Dimensions
                 distributorLength[stepas] = (0.5 * distributorDiam[stepas] + 4) / Math.Tan(35 * 0.017453292519943295);
                 distributorExternalDiam[stepas] = GetDistributorExternalDiam(stepas);
             }
-            else
+            else if (Array.IndexOf(connectSizeList, inletConnectionSize[stepas]) != idk)
             {
                 HeaderDidinamMazinam(koilas, stepas, operacija);
             }

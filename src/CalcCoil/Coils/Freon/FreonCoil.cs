@@ -502,7 +502,7 @@ namespace CalcCoil.Coils.Freon
 
 		private double twoPhaseBendsPdCond(double dPdLlo4, double dPdLgo3, double[] TP2convCorrelationConst, double massFlux, double bendRadius, double x)
 		{
-			var TP2Term4 = (dPdLlo4 + 2*x*(dPdLgo3 - dPdLlo4))*Math.Pow(x, 1.0/3) + dPdLgo3*Math.Pow(x, 3);
+			var TP2Term4 = (dPdLlo4 + 2*x*(dPdLgo3 - dPdLlo4))*Math.Pow(1 - x, 1.0/3) + dPdLgo3*Math.Pow(x, 3);
 			var dpLocal = TP2convCorrelationConst[0]*
 						 Math.Pow(massFlux*x*FreonCoilDimensions._tubesInnerDiameter/UsageDataFreon.RefrCycle.Point3ss.DynamicViscosity,
 							 TP2convCorrelationConst[1])
@@ -1030,39 +1030,41 @@ namespace CalcCoil.Coils.Freon
 			var fans = 0d;
 			for (int step = 0; step < UsageDataFreon._stepsCount; step++)
 			{
+				var stepFans = 0d;
 				if (UsageDataFreon.circuitsPerSteps[step] < 10)
 				{
-					fans += 40 + UsageDataFreon.circuitsPerSteps[step];
+					stepFans = 40 + UsageDataFreon.circuitsPerSteps[step];
 				}
 				else if (UsageDataFreon.circuitsPerSteps[step] < 20)
 				{
-					fans += 45 + UsageDataFreon.circuitsPerSteps[step]*1.5;
+					stepFans = 45 + UsageDataFreon.circuitsPerSteps[step]*1.5;
 				}
 				else
 				{
-					fans += 50 + UsageDataFreon.circuitsPerSteps[step]*2;
+					stepFans = 50 + UsageDataFreon.circuitsPerSteps[step]*2;
 				}
 
 				if (FreonCoilDimensions.inletConnectionSize[step] == 0.5)
 				{
-					fans *= 1.1;
+					stepFans *= 1.1;
 				}
 				else if (FreonCoilDimensions.inletConnectionSize[step] == 0.625)
 				{
-					fans *= 1.4;
+					stepFans *= 1.4;
 				}
 				else if (FreonCoilDimensions.inletConnectionSize[step] == 0.75)
 				{
-					fans *= 1.55;
+					stepFans *= 1.55;
 				}
 				else if (FreonCoilDimensions.inletConnectionSize[step] == 0.875)
 				{
-					fans *= 1.65;
+					stepFans *= 1.65;
 				}
 				else
 				{
-					fans *= 2;
+					stepFans *= 2;
 				}
+				fans += stepFans;
 			}
 			fans *= 60;
 
