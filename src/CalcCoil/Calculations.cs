@@ -66,7 +66,7 @@ namespace CalcCoil
             resetParameters();
             parseInputString(parametrai);
 
-            parseInpuStringToData();
+            parseInputStringToData();
 
             WaterCoil wc;
             if (_id.AirParametersIn.Temperature < _id.WaterParametersIn.Temperature)
@@ -152,12 +152,12 @@ namespace CalcCoil
             resetParameters();
             parseInputString(heaterCoilString);
 
-            parseInpuStringToData();
+            parseInputStringToData();
             var wh = new WaterHeater();
             wh.SetInputData(_id, _ud, _wcd);
 
             parseInputString(coolerCoilString);
-            parseInpuStringToData();
+            parseInputStringToData();
             var wc = new WaterCooler();
             wc.SetInputData(_id, _ud, _wcd);
 
@@ -301,12 +301,12 @@ namespace CalcCoil
             resetParameters();
             parseInputStringRunAround(heaterCoilString);
 
-            parseInpuStringToData();
+            parseInputStringToData();
             var wh = new WaterHeater();
             wh.SetInputData(_id, _ud, _wcd);
 
             parseInputStringRunAround(coolerCoilString);
-            parseInpuStringToData();
+            parseInputStringToData();
             var wc = new WaterCooler();
             wc.SetInputData(_id, _ud, _wcd);
 
@@ -457,7 +457,7 @@ namespace CalcCoil
             resetParameters();
             parseInputStringFixed(parametrai);
 
-            parseInpuStringToData();
+            parseInputStringToData();
 
             WaterCoil wc;
             if (_id.AirParametersIn.Temperature < _id.WaterParametersIn.Temperature)
@@ -562,11 +562,11 @@ namespace CalcCoil
 
             _airOutParameterType = Convert.ToInt32(ss[10]);
 
-            double tFreonEvapOut = Convert.ToDouble(ss[11]),
-                   tFreonEvapIn = Convert.ToDouble(ss[12]),
-                   tFreonCondOut = Convert.ToDouble(ss[13]),
-                   freonMassFlowRate = Convert.ToDouble(ss[14]),
-                   resCapacity = Convert.ToDouble(ss[15]);
+            double evaporationTemperature = Convert.ToDouble(ss[11]),
+                   condensationTemperature = Convert.ToDouble(ss[12]),
+                   subcooling = Convert.ToDouble(ss[13]),
+                   superheating = Convert.ToDouble(ss[14]),
+                   hydraulicPressureDrop = Convert.ToDouble(ss[15]);
 
             int circuitsNumber = Convert.ToInt32(ss[16]);
 
@@ -580,9 +580,9 @@ namespace CalcCoil
             
             int geomType = Convert.ToInt32(ss[24]),
                 coilType = Convert.ToInt32(ss[25]),
-                connectSize = Convert.ToInt32(ss[26]),
+                topBottomFlange = Convert.ToInt32(ss[26]),
                 connectLength = Convert.ToInt32(ss[27]),
-                foilType = Convert.ToInt32(ss[28]);
+                preferredCasingDepth = Convert.ToInt32(ss[28]);
             Convert.ToInt32(ss[29]);
             int refrigType = Convert.ToInt32(ss[30]);
             Convert.ToInt32(ss[31]);
@@ -592,7 +592,7 @@ namespace CalcCoil
                 reserveType = Convert.ToInt32(ss[35]),
                 atmPressure = Convert.ToInt32(ss[36]),
                 inspSide = Convert.ToInt32(ss[37]),
-                ppuPd = Convert.ToInt32(ss[38]);
+                foilType = Convert.ToInt32(ss[38]);
 
 
             var eva = new Evaporator();
@@ -601,8 +601,8 @@ namespace CalcCoil
 
             var input = new InputData(ai, new AirParameters(), null, null);
 
-            var usage = new UsageDataFreon(airVolFlowrate, tFreonEvapOut, tFreonEvapIn, 0.0, tFreonCondOut, freonMassFlowRate, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, resCapacity, _airOutParameterType == 0 ? (double?)parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
-            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, ppuPd, connectSize, connectLength, null, null, null, null, (CoilType)coilType, foilType);
+            var usage = new UsageDataFreon(airVolFlowrate, evaporationTemperature, condensationTemperature, 0.0, subcooling, superheating, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, hydraulicPressureDrop, _airOutParameterType == 0 ? parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
+            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, foilType, topBottomFlange, connectLength, null, null, null, null, (CoilType)coilType, preferredCasingDepth);
 
             eva.SetInputData(input, usage, dimensions);
             eva.Calculate();
@@ -683,7 +683,7 @@ namespace CalcCoil
                 sb.Append(fin).Append(";");
                 sb.Append(freon).Append(";");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 sb.Append("?").Append(";");
                 sb.Append("?").Append(";");
@@ -761,11 +761,11 @@ namespace CalcCoil
 
             _airOutParameterType = Convert.ToInt32(ss[10]);
 
-            double tFreonEvapOut = Convert.ToDouble(ss[11]),
-                   tFreonEvapIn = Convert.ToDouble(ss[12]),
-                   tFreonCondOut = Convert.ToDouble(ss[13]),
-                   freonMassFlowRate = Convert.ToDouble(ss[14]),
-                   resCapacity = Convert.ToDouble(ss[15]);
+            double evaporationTemperature = Convert.ToDouble(ss[11]),
+                   condensationTemperature = Convert.ToDouble(ss[12]),
+                   subcooling = Convert.ToDouble(ss[13]),
+                   superheating = Convert.ToDouble(ss[14]),
+                   hydraulicPressureDrop = Convert.ToDouble(ss[15]);
 
             int[] circuitsPerSteps = new[] { Convert.ToInt32(ss[16]), Convert.ToInt32(ss[17]), Convert.ToInt32(ss[18]), Convert.ToInt32(ss[19]), Convert.ToInt32(ss[20]), Convert.ToInt32(ss[21]) };
 
@@ -779,16 +779,16 @@ namespace CalcCoil
                 stepsCapacity = null;
             }
 
-            int[] distanceFromLeftToDistributor = new[] { Convert.ToInt32(ss[30]), Convert.ToInt32(ss[31]), Convert.ToInt32(ss[32]), Convert.ToInt32(ss[33]), Convert.ToInt32(ss[34]), Convert.ToInt32(ss[35]) };
-            int[] distanceFromBottomToDistributor = new[] { Convert.ToInt32(ss[36]), Convert.ToInt32(ss[37]), Convert.ToInt32(ss[38]), Convert.ToInt32(ss[39]), Convert.ToInt32(ss[40]), Convert.ToInt32(ss[41]) };
-            int[] distanceFromLeftToOutletColector = new[] { Convert.ToInt32(ss[42]), Convert.ToInt32(ss[43]), Convert.ToInt32(ss[44]), Convert.ToInt32(ss[45]), Convert.ToInt32(ss[46]), Convert.ToInt32(ss[47]) };
-            int[] distanceFromBottomToOutletColector = new[] { Convert.ToInt32(ss[48]), Convert.ToInt32(ss[49]), Convert.ToInt32(ss[50]), Convert.ToInt32(ss[51]), Convert.ToInt32(ss[52]), Convert.ToInt32(ss[53]) };
+            int[] inletHeaderSize = new[] { Convert.ToInt32(ss[30]), Convert.ToInt32(ss[31]), Convert.ToInt32(ss[32]), Convert.ToInt32(ss[33]), Convert.ToInt32(ss[34]), Convert.ToInt32(ss[35]) };
+            int[] outletHeaderSize = new[] { Convert.ToInt32(ss[36]), Convert.ToInt32(ss[37]), Convert.ToInt32(ss[38]), Convert.ToInt32(ss[39]), Convert.ToInt32(ss[40]), Convert.ToInt32(ss[41]) };
+            int[] distributorDiameter = new[] { Convert.ToInt32(ss[42]), Convert.ToInt32(ss[43]), Convert.ToInt32(ss[44]), Convert.ToInt32(ss[45]), Convert.ToInt32(ss[46]), Convert.ToInt32(ss[47]) };
+            int[] feederDiameter = new[] { Convert.ToInt32(ss[48]), Convert.ToInt32(ss[49]), Convert.ToInt32(ss[50]), Convert.ToInt32(ss[51]), Convert.ToInt32(ss[52]), Convert.ToInt32(ss[53]) };
 
             int geomType = Convert.ToInt32(ss[54]),
                 coilType = Convert.ToInt32(ss[55]),
-                connectSize = Convert.ToInt32(ss[56]),
+                topBottomFlange = Convert.ToInt32(ss[56]),
                 connectLength = Convert.ToInt32(ss[57]),
-                foilType = Convert.ToInt32(ss[58]);
+                preferredCasingDepth = Convert.ToInt32(ss[58]);
             Convert.ToInt32(ss[59]);
             int refrigType = Convert.ToInt32(ss[60]);
             Convert.ToInt32(ss[61]);
@@ -798,11 +798,11 @@ namespace CalcCoil
                 reserveType = Convert.ToInt32(ss[65]),
                 atmPressure = Convert.ToInt32(ss[66]),
                 inspSide = Convert.ToInt32(ss[67]),
-                ppuPd = Convert.ToInt32(ss[68]);
+                foilType = Convert.ToInt32(ss[68]);
 
             if (ss.Length > 69)
             {
-                _productName = Convert.ToString(ss[69]);
+                _productName = ss[69];
             }
 
             var eva = new Evaporator();
@@ -811,8 +811,8 @@ namespace CalcCoil
 
             var input = new InputData(ai, new AirParameters(), null, null);
 
-            var usage = new UsageDataFreon(airVolFlowrate, tFreonEvapOut, tFreonEvapIn, 0.0, tFreonCondOut, freonMassFlowRate, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, resCapacity, _airOutParameterType == 0 ? (double?)parameter : null, _airOutParameterType == 1 ? parameter : 0.0, rowsNumber, circuitsPerSteps.Sum(), circuitsPerSteps, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, _productName);
-            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, ppuPd, connectSize, connectLength, distanceFromLeftToDistributor, distanceFromBottomToDistributor, distanceFromLeftToOutletColector, distanceFromBottomToOutletColector, (CoilType)coilType, foilType);
+            var usage = new UsageDataFreon(airVolFlowrate, evaporationTemperature, condensationTemperature, 0.0, subcooling, superheating, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, hydraulicPressureDrop, _airOutParameterType == 0 ? parameter : null, _airOutParameterType == 1 ? parameter : 0.0, rowsNumber, circuitsPerSteps.Sum(), circuitsPerSteps, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, _productName);
+            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, foilType, topBottomFlange, connectLength, inletHeaderSize, outletHeaderSize, distributorDiameter, feederDiameter, (CoilType)coilType, preferredCasingDepth);
 
             eva.SetInputData(input, usage, dimensions);
             eva.CalculateFixed();
@@ -877,7 +877,7 @@ namespace CalcCoil
                 sb.Append(eva.FreonResults.CalculatedPrice).Append(";");
                 sb.Append(eva.FreonResults.CoilWeight).Append(";");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -892,7 +892,7 @@ namespace CalcCoil
                 sb.Append(fin).Append(";");
                 sb.Append(freon).Append(";");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 sb.Append("?").Append(";");
                 sb.Append("?").Append(";");
@@ -970,10 +970,10 @@ namespace CalcCoil
 
             _airOutParameterType = Convert.ToInt32(ss[10]);
 
-            double tCondOut = Convert.ToDouble(ss[11]),
-                   tFreonCondIn = Convert.ToDouble(ss[12]),
-                   tFreonConfOut = Convert.ToDouble(ss[13]),
-                   resCapacity = Convert.ToDouble(ss[14]);
+            double condensationTemperature = Convert.ToDouble(ss[11]),
+                   subcooling = Convert.ToDouble(ss[12]),
+                   hotGasTemperature = Convert.ToDouble(ss[13]),
+                   hydraulicPressureDrop = Convert.ToDouble(ss[14]);
 
             int circuitsNumber = Convert.ToInt32(ss[15]);
 
@@ -987,9 +987,9 @@ namespace CalcCoil
 
             int geomType = Convert.ToInt32(ss[23]),
                 coilType = Convert.ToInt32(ss[24]),
-                connectSize = Convert.ToInt32(ss[25]),
+                topBottomFlange = Convert.ToInt32(ss[25]),
                 connectLength = Convert.ToInt32(ss[26]),
-                foilType = Convert.ToInt32(ss[27]);
+                preferredCasingDepth = Convert.ToInt32(ss[27]);
             Convert.ToInt32(ss[28]);
             int refrigType = Convert.ToInt32(ss[29]);
             Convert.ToInt32(ss[30]);
@@ -999,7 +999,7 @@ namespace CalcCoil
                 reserveType = Convert.ToInt32(ss[34]),
                 atmPressure = Convert.ToInt32(ss[35]),
                 inspSide = Convert.ToInt32(ss[36]),
-                ppuPd = Convert.ToInt32(ss[37]);
+                foilType = Convert.ToInt32(ss[37]);
 
 
             var con = new Condenser();
@@ -1008,8 +1008,8 @@ namespace CalcCoil
 
             var input = new InputData(ai, new AirParameters(), null, null);
 
-            var usage = new UsageDataFreon(airVolFlowrate, 0.0, tCondOut, tFreonConfOut, tFreonCondIn, 0.0, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, resCapacity, _airOutParameterType == 0 ? (double?)parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
-            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, ppuPd, connectSize, connectLength, null, null, null, null, (CoilType)coilType, foilType);
+            var usage = new UsageDataFreon(airVolFlowrate, 0.0, condensationTemperature, hotGasTemperature, subcooling, 0.0, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, hydraulicPressureDrop, _airOutParameterType == 0 ? parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
+            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, foilType, topBottomFlange, connectLength, null, null, null, null, (CoilType)coilType, preferredCasingDepth);
 
             con.SetInputData(input, usage, dimensions);
             con.Calculate();
@@ -1125,10 +1125,10 @@ namespace CalcCoil
 
             _airOutParameterType = Convert.ToInt32(ss[10]);
 
-            double tCondOut = Convert.ToDouble(ss[11]),
-                   tFreonCondIn = Convert.ToDouble(ss[12]),
-                   tFreonConfOut = Convert.ToDouble(ss[13]),
-                   resCapacity = Convert.ToDouble(ss[14]);
+            double condensationTemperature = Convert.ToDouble(ss[11]),
+                   subcooling = Convert.ToDouble(ss[12]),
+                   hotGasTemperature = Convert.ToDouble(ss[13]),
+                   hydraulicPressureDrop = Convert.ToDouble(ss[14]);
 
             int[] circuitsPerSteps = new[] { Convert.ToInt32(ss[15]), Convert.ToInt32(ss[16]), Convert.ToInt32(ss[17]), Convert.ToInt32(ss[18]), Convert.ToInt32(ss[19]), Convert.ToInt32(ss[20]) };
 
@@ -1142,14 +1142,14 @@ namespace CalcCoil
                 stepsCapacity = null;
             }
 
-            int[] distanceFromLeftToDistributor = new[] { Convert.ToInt32(ss[29]), Convert.ToInt32(ss[30]), Convert.ToInt32(ss[31]), Convert.ToInt32(ss[32]), Convert.ToInt32(ss[33]), Convert.ToInt32(ss[34]) };
-            int[] distanceFromBottomToDistributor = new[] { Convert.ToInt32(ss[35]), Convert.ToInt32(ss[36]), Convert.ToInt32(ss[37]), Convert.ToInt32(ss[38]), Convert.ToInt32(ss[39]), Convert.ToInt32(ss[40]) };
+            int[] inletHeaderSize = new[] { Convert.ToInt32(ss[29]), Convert.ToInt32(ss[30]), Convert.ToInt32(ss[31]), Convert.ToInt32(ss[32]), Convert.ToInt32(ss[33]), Convert.ToInt32(ss[34]) };
+            int[] outletHeaderSize = new[] { Convert.ToInt32(ss[35]), Convert.ToInt32(ss[36]), Convert.ToInt32(ss[37]), Convert.ToInt32(ss[38]), Convert.ToInt32(ss[39]), Convert.ToInt32(ss[40]) };
 
             int geomType = Convert.ToInt32(ss[41]),
                 coilType = Convert.ToInt32(ss[42]),
-                connectSize = Convert.ToInt32(ss[43]),
+                topBottomFlange = Convert.ToInt32(ss[43]),
                 connectLength = Convert.ToInt32(ss[44]),
-                foilType = Convert.ToInt32(ss[45]);
+                preferredCasingDepth = Convert.ToInt32(ss[45]);
             Convert.ToInt32(ss[46]);
             int refrigType = Convert.ToInt32(ss[47]);
             Convert.ToInt32(ss[48]);
@@ -1159,7 +1159,7 @@ namespace CalcCoil
                 reserveType = Convert.ToInt32(ss[52]),
                 atmPressure = Convert.ToInt32(ss[53]),
                 inspSide = Convert.ToInt32(ss[54]),
-                ppuPd = Convert.ToInt32(ss[55]);
+                foilType = Convert.ToInt32(ss[55]);
 
 
             var con = new Condenser();
@@ -1168,8 +1168,8 @@ namespace CalcCoil
 
             var input = new InputData(ai, new AirParameters(), null, null);
 
-            var usage = new UsageDataFreon(airVolFlowrate, 0.0, tCondOut, tFreonConfOut, tFreonCondIn, 0.0, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, resCapacity, _airOutParameterType == 0 ? (double?)parameter : null, _airOutParameterType == 1 ? parameter : 0.0, rowsNumber, circuitsPerSteps.Sum(), circuitsPerSteps, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
-            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, ppuPd, connectSize, connectLength, distanceFromLeftToDistributor, distanceFromBottomToDistributor, null, null, (CoilType)coilType, foilType);
+            var usage = new UsageDataFreon(airVolFlowrate, 0.0, condensationTemperature, hotGasTemperature, subcooling, 0.0, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, hydraulicPressureDrop, _airOutParameterType == 0 ? parameter : null, _airOutParameterType == 1 ? parameter : 0.0, rowsNumber, circuitsPerSteps.Sum(), circuitsPerSteps, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
+            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, foilType, topBottomFlange, connectLength, inletHeaderSize, outletHeaderSize, null, null, (CoilType)coilType, preferredCasingDepth);
 
             con.SetInputData(input, usage, dimensions);
             con.CalculateFixed();
@@ -1285,13 +1285,13 @@ namespace CalcCoil
 
             _airOutParameterType = Convert.ToInt32(ss[10]);
 
-            double tFreonEvapOut = Convert.ToDouble(ss[11]),
-                   tFreonEvapIn = Convert.ToDouble(ss[12]),
-                   tFreonCondOut = Convert.ToDouble(ss[13]),
-                   freonMassFlowRate = Convert.ToDouble(ss[14]),
-                   resCapacity = Convert.ToDouble(ss[15]);
+            double evaporationTemperature = Convert.ToDouble(ss[11]),
+                   condensationTemperature = Convert.ToDouble(ss[12]),
+                   subcooling = Convert.ToDouble(ss[13]),
+                   superheating = Convert.ToDouble(ss[14]),
+                   hydraulicPressureDrop = Convert.ToDouble(ss[15]);
 
-            resCapacity = 80;
+            hydraulicPressureDrop = 80;
 
             int circuitsNumber = Convert.ToInt32(ss[16]);
 
@@ -1305,9 +1305,9 @@ namespace CalcCoil
 
             int geomType = Convert.ToInt32(ss[24]),
                 coilType = Convert.ToInt32(ss[25]),
-                connectSize = Convert.ToInt32(ss[26]),
+                topBottomFlange = Convert.ToInt32(ss[26]),
                 connectLength = Convert.ToInt32(ss[27]),
-                foilType = Convert.ToInt32(ss[28]);
+                preferredCasingDepth = Convert.ToInt32(ss[28]);
             Convert.ToInt32(ss[29]);
             int refrigType = Convert.ToInt32(ss[30]);
             Convert.ToInt32(ss[31]);
@@ -1317,7 +1317,7 @@ namespace CalcCoil
                 reserveType = Convert.ToInt32(ss[35]),
                 atmPressure = Convert.ToInt32(ss[36]),
                 inspSide = Convert.ToInt32(ss[37]),
-                ppuPd = Convert.ToInt32(ss[38]);
+                foilType = Convert.ToInt32(ss[38]);
 
 
             var eva = new Evaporator();
@@ -1326,8 +1326,8 @@ namespace CalcCoil
 
             var input = new InputData(ai, new AirParameters(), null, null);
 
-            var usage = new UsageDataFreon(airVolFlowrate, tFreonEvapOut, tFreonEvapIn, 0.0, tFreonCondOut, freonMassFlowRate, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, resCapacity, _airOutParameterType == 0 ? (double?)parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
-            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, ppuPd, connectSize, connectLength, null, null, null, null, (CoilType)coilType, foilType);
+            var usage = new UsageDataFreon(airVolFlowrate, evaporationTemperature, condensationTemperature, 0.0, subcooling, superheating, (RefrigerantType)refrigType, refrStepsConfiguration, stepsCapacity, hydraulicPressureDrop, _airOutParameterType == 0 ? parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
+            var dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, foilType, topBottomFlange, connectLength, null, null, null, null, (CoilType)coilType, preferredCasingDepth);
 
             eva.SetInputData(input, usage, dimensions);
 
@@ -1344,16 +1344,16 @@ namespace CalcCoil
                 parameter = Convert.ToDouble(ss[9]);
             }
 
-            double tCondOut = Convert.ToDouble(ss[11]),
-                   tFreonCondIn = Convert.ToDouble(ss[12]),
-                   tFreonConfOut = Convert.ToDouble(ss[13]);
+            double condenserCondensationTemperature = Convert.ToDouble(ss[11]),
+                   condenserSubcooling = Convert.ToDouble(ss[12]),
+                   hotGasTemperature = Convert.ToDouble(ss[13]);
 
             var con = new Condenser();
 
             input = new InputData(new AirParameters(rhAirIn, tAirIn), new AirParameters(), null, null);
 
-            usage = new UsageDataFreon(airVolFlowrate, 0.0, tCondOut, tFreonConfOut, tFreonCondIn, 0.0, (RefrigerantType)refrigType, refrStepsConfiguration, null, resCapacity, _airOutParameterType == 0 ? (double?)parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
-            dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, ppuPd, connectSize, connectLength, null, null, null, null, (CoilType)coilType, foilType);
+            usage = new UsageDataFreon(airVolFlowrate, 0.0, condenserCondensationTemperature, hotGasTemperature, condenserSubcooling, 0.0, (RefrigerantType)refrigType, refrStepsConfiguration, null, hydraulicPressureDrop, _airOutParameterType == 0 ? parameter : null, _airOutParameterType == 1 ? parameter : 0.0, _airOutParameterType == 2 ? (int)parameter : 0, circuitsNumber, null, atmPressure, (InspectionSide)inspSide, (ReserveType)reserveType, typedReserve, "");
+            dimensions = new FreonCoilDimensions((GeometryType)geomType, isf == 1 ? h : 0, isd == 1 ? d : 0, isf == 0 ? h : 0, isd == 0 ? d : 0, finPitch, foilType, topBottomFlange, connectLength, null, null, null, null, (CoilType)coilType, preferredCasingDepth);
 
             con.SetInputData(input, usage, dimensions);
 
@@ -1437,7 +1437,7 @@ namespace CalcCoil
                 sb.Append(fin).Append(";");
                 sb.Append(freon).Append(";");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 sb.Append("?").Append(";");
                 sb.Append("?").Append(";");
@@ -1588,7 +1588,7 @@ namespace CalcCoil
 
         #region Private helpers
 
-        private static void parseInpuStringToData()
+        private static void parseInputStringToData()
         {
             var ai = new AirParameters(_rhAirIn, _tAirIn);
             var ao = new AirParameters();
@@ -1784,7 +1784,7 @@ namespace CalcCoil
             _foilType = Convert.ToInt32(ss[30]);
             if (ss.Length > 31)
             {
-                _productName = Convert.ToString(ss[31]);
+                _productName = ss[31];
             }
         }
 
@@ -1891,21 +1891,21 @@ namespace CalcCoil
 
             string[] ss = PpuString.Split(';');
 
-            double totalCooling = Convert.ToDouble(ss[0]);
-            int circNumber = Convert.ToInt32(ss[1]);
-            double waterDTp = Convert.ToDouble(ss[2]);
-            double fluidDT = Convert.ToDouble(ss[3]);
-            double waterDTs = Convert.ToDouble(ss[4]);
-            double flowTemperature = Convert.ToDouble(ss[5]);
-            double returnTemperature = Convert.ToDouble(ss[6]);
-            double coilSavePD = Convert.ToDouble(ss[7]);
-            int terminalType = Convert.ToInt32(ss[8]);
-            double dynamicRange = Convert.ToDouble(ss[9]);
-            int ventType = Convert.ToInt32(ss[10]);
-            int electric = Convert.ToInt32(ss[11]);
+            double waterFlowRateCapacity = Convert.ToDouble(ss[0]);
+            int flowCapacityType = Convert.ToInt32(ss[1]);
+            double tempIn = Convert.ToDouble(ss[2]);
+            double tempOut = Convert.ToDouble(ss[3]);
+            double coilPressure = Convert.ToDouble(ss[4]);
+            double pressDiff = Convert.ToDouble(ss[5]);
+            double elevation = Convert.ToDouble(ss[6]);
+            double pressLoss = Convert.ToDouble(ss[7]);
+            int glycolType = Convert.ToInt32(ss[8]);
+            double glycolRatio = Convert.ToDouble(ss[9]);
+            int valveType = Convert.ToInt32(ss[10]);
+            int operationSide = Convert.ToInt32(ss[11]);
         
 
-            var ppu = new DorlaniaPPU(totalCooling, circNumber, waterDTp, fluidDT, waterDTs, flowTemperature, returnTemperature, coilSavePD, terminalType, dynamicRange, ventType, electric);
+            var ppu = new DorlaniaPPU(waterFlowRateCapacity, flowCapacityType, tempIn, tempOut, coilPressure, pressDiff, elevation, pressLoss, glycolType, glycolRatio, valveType, operationSide);
 
             string EC = "";
             if (ppu.ValveType != 0)
