@@ -224,14 +224,14 @@ namespace CalcCoil
 
             while (Authority > 0.8)
             {
-                if (Authority > 0.8 && indx == KvsList.Length - 1) {ErrorCode = 242;   return; }
+                if (Authority > 0.8 && indx == KvsList.Length - 1) {ErrorCode = ErrorCodes.ProductiveSolutionNotFound;   return; }
                 indx = indx + 1; Kvs = KvsList[indx];
                 FinalValvePD = 100 * Math.Pow(LiquidVolFlowRateCubMeters / Kvs, 2);
                 Authority = pressDiff == 0 ? FinalValvePD / (FinalValvePD + coilPresure) : FinalValvePD / (FinalValvePD + valvePD);
             }
             while (Authority <= 0.3)
             {
-                if (Authority <= 0.3 && indx == 0) { ErrorCode = 242; return; }
+                if (Authority <= 0.3 && indx == 0) { ErrorCode = ErrorCodes.ProductiveSolutionNotFound; return; }
                 indx = indx - 1; Kvs = KvsList[indx];
                 FinalValvePD = 100 * Math.Pow(LiquidVolFlowRateCubMeters / Kvs, 2);
                 Authority = pressDiff == 0 ? FinalValvePD / (FinalValvePD + coilPresure) : FinalValvePD / (FinalValvePD + valvePD);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using CalcCoil.States;
 
 namespace CalcCoil
 {
@@ -117,7 +118,7 @@ namespace CalcCoil
             {
                 if (pressureIndx == 0)
                 {
-                    ErrorCode = 242;
+                    ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
                     return;
                 }
                 pressureIndx = pressureIndx - 1;
@@ -128,7 +129,7 @@ namespace CalcCoil
             {
                 if (pressureIndx == KvsList.Length - 1)
                 {
-                    ErrorCode = 242;
+                    ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
                     return;
                 }
                 pressureIndx = pressureIndx + 1;

@@ -148,7 +148,7 @@ namespace CalcCoil.Dimensions
             //"EN 1254" standart from page 14
             if (connectionSizeAuto)
             {
-                var maxHeadersize = CommonCoilCalculation.maxHeaderSize(fluidFlowRate / 3600000.0, 1.19);
+                var maxHeadersize = CommonCoilCalculation.maxHeaderSize(fluidFlowRate / 3600000.0, CommonCoilCalculation.MaxHeaderWaterVelocity);
 
                 calculatedHeaderInsdiameter = CommonCoilCalculation.headerInDiameter(maxHeadersize);
                 maxHeaderVelocity = CommonCoilCalculation.actualHeaderVelocity(fluidFlowRate / 3600000.0, calculatedHeaderInsdiameter);

@@ -127,7 +127,7 @@ namespace CalcCoil.Coils.Freon
         private void SetFinalResults()
         {
             if (UsageDataFreon.MinReserveCapacity - UsageDataFreon.CalculatedReserveCapacity > 0.1 || UsageDataFreon.MinReserveSurface - UsageDataFreon.CalculatedReserveSurface > 0.1)
-                ErrorInfo.ErrorCode = 228;
+                ErrorInfo.ErrorCode = ErrorCodes.PreferredReserveNotReached;
             if (ErrorInfo.ErrorCode != 0)
                 return;
             FreonCoilDimensions.SetTotalSurfaceArea(UsageDataFreon.RowsNumber);
@@ -150,7 +150,7 @@ namespace CalcCoil.Coils.Freon
             double airVelocity = CommonCoilCalculation.GetAirVelocity(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature, (double)InputData.AirParametersIn.RelHumidity, UsageDataFreon.AtmPressure, CoilDimensions.FinnedLength, CoilDimensions.FinnedHeight);
             if (airVelocity > 5)
             {
-                ErrorInfo.ErrorCode = 217;
+                ErrorInfo.ErrorCode = ErrorCodes.AirSpeedExceedValue;
                 return;
             }
 
@@ -375,7 +375,7 @@ namespace CalcCoil.Coils.Freon
             }
 
             if (!isEnoughCapacity)
-                ErrorInfo.ErrorCode = 242;
+                ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
         }
 
         private void SetAirOutParameters()

@@ -110,7 +110,7 @@ namespace CalcCoil.Coils.Water
             if ((UsageDataWater.MinReserveCapacity - UsageDataWater.CalculatedReserveCapacity > 0.1) ||
                 (UsageDataWater.MinReserveSurface - UsageDataWater.CalculatedReserveSurface > 0.2))
             {
-                ErrorInfo.ErrorCode = 228;
+                ErrorInfo.ErrorCode = ErrorCodes.PreferredReserveNotReached;
             }
             if (ErrorInfo.ErrorCode != 0) return;
 
@@ -134,7 +134,7 @@ namespace CalcCoil.Coils.Water
             double airVelocity = CommonCoilCalculation.GetAirVelocity(UsageDataWater.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature, (double)InputData.AirParametersIn.RelHumidity, UsageDataWater.AtmPressure, CoilDimensions.FinnedLength, CoilDimensions.FinnedHeight);
             if (airVelocity > 5.0)
             {
-                ErrorInfo.ErrorCode = 217;
+                ErrorInfo.ErrorCode = ErrorCodes.AirSpeedExceedValue;
                 return;
             }
 
@@ -288,7 +288,7 @@ namespace CalcCoil.Coils.Water
                 }
                 else
                 {
-                    ErrorInfo.ErrorCode = 242;
+                    ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
                 }
             }
             else if (airInputParameter == InputtedParameterType.Capacity)
@@ -454,7 +454,7 @@ namespace CalcCoil.Coils.Water
 
             if (solutionFound == false)
             {
-                ErrorInfo.ErrorCode = 242;
+                ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
                 return;
             }
         }

@@ -192,7 +192,7 @@ namespace CalcCoil.Coils.Water
         {
             if (UsageDataWater.MinReserveCapacity - UsageDataWater.CalculatedReserveCapacity > 0.1
                 || UsageDataWater.MinReserveSurface - UsageDataWater.CalculatedReserveSurface > 0.1)
-                ErrorInfo.ErrorCode = 228;
+                ErrorInfo.ErrorCode = ErrorCodes.PreferredReserveNotReached;
             if (ErrorInfo.ErrorCode != 0) return;
 
             WaterCoilDimensions.SetTotalSurfaceArea(UsageDataWater.RowsNumber);
@@ -221,7 +221,7 @@ namespace CalcCoil.Coils.Water
 
             if(airVelocity > 5)
             {
-                ErrorInfo.ErrorCode = 217;
+                ErrorInfo.ErrorCode = ErrorCodes.AirSpeedExceedValue;
                 return;
             }
 
@@ -456,7 +456,7 @@ namespace CalcCoil.Coils.Water
                 int[] hydraulicCircs = CommonCoilCalculation.HydraulicCircuits(r, WaterCoilDimensions.TubesNumberPerHeight);
                 if(hydraulicCircs.Length == 0)
                 {
-                    ErrorInfo.ErrorCode = 242;
+                    ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
                     return;
                 }
 
@@ -490,7 +490,7 @@ namespace CalcCoil.Coils.Water
                 }
             }
 
-            if (!calculationSucceeded) ErrorInfo.ErrorCode = 242;
+            if (!calculationSucceeded) ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
         }
 
         private void SetAirOutParameters()
