@@ -195,8 +195,7 @@ namespace CalcCoil
 
         internal static double PdAtBendCoef(double inTubeDiameter)
         {
-            double q = 2;
-            return q;
+            return 2;
         }
         internal static double FrictionalHeadLoss(double coefficient, double fluidVelocity)
         {
@@ -275,11 +274,11 @@ namespace CalcCoil
 
             for (int counter = NumberOfTubes / 2; counter > 0; counter--)
             {
-                tubesPerCircuit = (double.Parse(noOfRows.ToString()) * double.Parse(tubesPerHeight.ToString())) / counter;
+                tubesPerCircuit = ((double)noOfRows * tubesPerHeight) / counter;
 
                 if (noOfRows * tubesPerHeight % 2 != 0)
                 {
-                    tubesPerCircuit = ((noOfRows * tubesPerHeight) - 1) / double.Parse(counter.ToString());
+                    tubesPerCircuit = ((noOfRows * tubesPerHeight) - 1) / (double)counter;
                 }
 
                 if (tubesPerCircuit % 2 == 0 && tubesPerCircuit <= 50 && tubesPerCircuit >= 0.5 * noOfRows)
@@ -782,7 +781,7 @@ namespace CalcCoil
 
         public static double FinsAlThickness(GeometryType geometryType, double finPitch, int foilType, bool thickFoil)
         {
-            if (thickFoil == true)
+            if (thickFoil)
                 return 0.00015;
             if (foilType != 0)
                 return 0.00015;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using CalcCoil.Coils;
 using CalcCoil.Coils.Freon;
 using CalcCoil.States;
 
@@ -574,7 +573,7 @@ namespace CalcCoil.Dimensions
             
             int IStempsKolektorius;
             if (SulinktasKolektorius == null)
-                IStempsKolektorius = (int)(SulinktasKolektorius ?? IStempsKolektoriusTemp);
+                IStempsKolektorius = SulinktasKolektorius ?? IStempsKolektoriusTemp;
             else
             IStempsKolektorius = IStempsKolektoriusTemp + (int)SulinktasKolektorius;
 

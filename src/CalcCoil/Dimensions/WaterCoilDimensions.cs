@@ -254,7 +254,7 @@ namespace CalcCoil.Dimensions
                     break;
             }
             skCode.Append("-");
-            skCode.Append(freezSensor == true ? "fs" : "xx");
+            skCode.Append(freezSensor ? "fs" : "xx");
             skCode.Append("-");
             switch (CoilType)
             {

@@ -1,4 +1,3 @@
-using CalcCoil.Coils;
 using CalcCoil.Coils.Freon;
 using System;
 using System.Linq;

@@ -269,7 +269,7 @@ namespace CalcCoil.Coils.Freon
             for (int i = 0; i < UsageDataFreon._stepsCount; i++)
             {
                 if (UsageDataFreon.StepsCapacities.Sum() == 0)
-                    UsageDataFreon.FreonoPaskirstymas[i] = UsageDataFreon.FreonMassFlowRate / (double)UsageDataFreon._stepsCount;
+                    UsageDataFreon.FreonoPaskirstymas[i] = UsageDataFreon.FreonMassFlowRate / UsageDataFreon._stepsCount;
                 else
                     UsageDataFreon.FreonoPaskirstymas[i] = UsageDataFreon.FreonMassFlowRate * UsageDataFreon.StepsCapacities[i] / UsageDataFreon.StepsCapacities.Sum();
             }
@@ -278,7 +278,7 @@ namespace CalcCoil.Coils.Freon
             {
                 for (int i = 0; i < UsageDataFreon._stepsCount; i++)
                 {
-                    UsageDataFreon.StepsCapacities[i] = UsageData.CoilCapacity / (double)UsageDataFreon._stepsCount;
+                    UsageDataFreon.StepsCapacities[i] = UsageData.CoilCapacity / UsageDataFreon._stepsCount;
                 }
             }
         }

@@ -4,13 +4,12 @@ using CalcCoil.States;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using System.Resources;
 using System.Text.RegularExpressions;
 namespace CalcCoil.Coils.Freon
 {
     public class Evaporator : FreonCoil
     {
-        private CalcCoil.States.InputtedParameterType airInputParameter;
+        private InputtedParameterType airInputParameter;
 
         private double _calculatedHydrPd;
         private double _calculatedMaxCapacity;
@@ -57,9 +56,9 @@ namespace CalcCoil.Coils.Freon
                 airInputParameter = InputtedParameterType.AirTemperature;
                 SetAirOutTemp();
                 SetAirOutParametersInitialy();
-                double humRatioOut = CommonCoilCalculation.GetHumidityRatio((double)InputData.AirParametersOut.Temperature.Value, 100.0, UsageDataFreon.AtmPressure);
-                _pmin = CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
-                _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersOut.Temperature.Value, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
+                double humRatioOut = CommonCoilCalculation.GetHumidityRatio(InputData.AirParametersOut.Temperature.Value, 100.0, UsageDataFreon.AtmPressure);
+                _pmin = CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, InputData.AirParametersOut.Temperature.Value, InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
+                _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, InputData.AirParametersIn.Temperature.Value, InputData.AirParametersOut.Temperature.Value, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
             }
             else if (UsageDataFreon.CoilCapacity>0)
             {
@@ -110,9 +109,9 @@ namespace CalcCoil.Coils.Freon
                  airInputParameter = InputtedParameterType.AirTemperature;
                  SetAirOutTemp();
                  SetAirOutParametersInitialy();
-                 double humRatioOut = CommonCoilCalculation.GetHumidityRatio((double)InputData.AirParametersOut.Temperature.Value, 100.0, UsageDataFreon.AtmPressure);
-                 _pmin = CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
-                 _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersOut.Temperature.Value, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
+                 double humRatioOut = CommonCoilCalculation.GetHumidityRatio(InputData.AirParametersOut.Temperature.Value, 100.0, UsageDataFreon.AtmPressure);
+                 _pmin = CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, InputData.AirParametersOut.Temperature.Value, InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
+                 _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, InputData.AirParametersIn.Temperature.Value, InputData.AirParametersOut.Temperature.Value, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
              }
              else if (UsageDataFreon.CoilCapacity > 0)
              {
@@ -149,7 +148,7 @@ namespace CalcCoil.Coils.Freon
             CalcAndSetFreonFlowrate();
             CalcAirOutTempInitialy();
             mainAirCalc();
-            return _t2final - (double)UsageData.AirOutTemp.Value;
+            return _t2final - UsageData.AirOutTemp.Value;
         }
 
         private void SetFinalResults()
@@ -177,9 +176,9 @@ namespace CalcCoil.Coils.Freon
             _distributorCode = distributorPd();
             _internalVolume = new double[6];
             priceAndWeightAndVolumeEvap(ref _price, ref _weight, ref _productionTime, ref _internalVolume, ref _freonMass);
-            UsageDataFreon.setCapacities(CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersIn.Temperature.Value, InputData.AirParametersOut.HumRatio, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure));
+            UsageDataFreon.setCapacities(CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, InputData.AirParametersOut.Temperature.Value, InputData.AirParametersIn.Temperature.Value, InputData.AirParametersOut.HumRatio, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure));
             UsageData.setCondensate(Math.Abs(InputData.AirParametersOut.HumRatio - InputData.AirParametersIn.HumRatio) * UsageDataFreon.AirMassFlowrate * 3600);
-            double airVelocity = CommonCoilCalculation.GetAirVelocity(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure, CoilDimensions.FinnedLength, CoilDimensions.FinnedHeight);
+            double airVelocity = CommonCoilCalculation.GetAirVelocity(UsageDataFreon.AirMassFlowrate, InputData.AirParametersIn.Temperature.Value, InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure, CoilDimensions.FinnedLength, CoilDimensions.FinnedHeight);
             if (airVelocity > 5.0)
             {
                 ErrorInfo.ErrorCode = ErrorCodes.AirSpeedExceedValue;
@@ -229,14 +228,14 @@ namespace CalcCoil.Coils.Freon
 
         private void SetAirOutParametersInitialy()
         {
-            InputData.AirParametersOut.setRelHumidity(0.5 * (100.0 + (double)InputData.AirParametersIn.RelHumidity.Value));
+            InputData.AirParametersOut.setRelHumidity(0.5 * (100.0 + InputData.AirParametersIn.RelHumidity.Value));
             InputData.AirParametersOut.setMainParameters(UsageDataFreon.AtmPressure);
         }
 
         private double TmpPCalcTfinalForFixed(double capacity)
         {
             TmpPCalcfinalForFixedPart(capacity);
-            return _t2final - (double)UsageDataFreon.AirOutTemp.Value;
+            return _t2final - UsageDataFreon.AirOutTemp.Value;
         }
 
         private void TmpPCalcfinalForFixedPart(double capacity)
@@ -248,7 +247,7 @@ namespace CalcCoil.Coils.Freon
 
         private void mainAirCalcForFixed()
         {
-            UsageDataFreon.setFluidDataEvap(0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate);
+            UsageDataFreon.setFluidDataEvap(0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersIn.Temperature.Value, InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersOut.Temperature.Value, InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate);
             FreonCoilDimensions.calculateHeaderEvap(this);
             FreonCoilDimensions.setInitialDimensions(this);
             FreonCoilDimensions.calculateFinsAreas(CoilDimensions.GeometryType == GeometryType.G1);
@@ -282,7 +281,7 @@ namespace CalcCoil.Coils.Freon
 
         private void SetAirOutTemp()
         {
-            InputData.AirParametersOut.setTemperature((double)UsageDataFreon.AirOutTemp.Value);
+            InputData.AirParametersOut.setTemperature(UsageDataFreon.AirOutTemp.Value);
         }
 
         private void CalcAirOutTempInitialy()
@@ -290,11 +289,11 @@ namespace CalcCoil.Coils.Freon
             double airOutTemp;
             if (InputData.AirParametersIn.DewPointTemperature < UsageDataFreon.RefrCycle.Point5.Temperature)
             {
-                airOutTemp = (double)InputData.AirParametersIn.Temperature.Value - UsageDataFreon.CoilCapacity / UsageDataFreon.AirMassFlowrate / InputData.AirParametersIn.SpecHeatCapacity;
+                airOutTemp = InputData.AirParametersIn.Temperature.Value - UsageDataFreon.CoilCapacity / UsageDataFreon.AirMassFlowrate / InputData.AirParametersIn.SpecHeatCapacity;
             }
             else
             {
-                airOutTemp = (double)InputData.AirParametersIn.Temperature.Value + ((double)InputData.AirParametersIn.Temperature.Value - (UsageDataFreon.RefrCycle.Point5.Temperature + UsageDataFreon.RefrCycle.Point6ss.Temperature) / 2) / (InputData.AirParametersIn.Enthalpy - CommonCoilCalculation.GetEnthalpyFromHumRatio(0.5 * (UsageDataFreon.RefrCycle.Point5.Temperature + UsageDataFreon.RefrCycle.Point6ss.Temperature), CommonCoilCalculation.GetHumidityRatio(0.5 * (UsageDataFreon.RefrCycle.Point5.Temperature + UsageDataFreon.RefrCycle.Point6ss.Temperature), 100.0, UsageDataFreon.AtmPressure), UsageDataFreon.AtmPressure)) * (-UsageDataFreon.CoilCapacity / UsageDataFreon.AirMassFlowrate);
+                airOutTemp = InputData.AirParametersIn.Temperature.Value + (InputData.AirParametersIn.Temperature.Value - (UsageDataFreon.RefrCycle.Point5.Temperature + UsageDataFreon.RefrCycle.Point6ss.Temperature) / 2) / (InputData.AirParametersIn.Enthalpy - CommonCoilCalculation.GetEnthalpyFromHumRatio(0.5 * (UsageDataFreon.RefrCycle.Point5.Temperature + UsageDataFreon.RefrCycle.Point6ss.Temperature), CommonCoilCalculation.GetHumidityRatio(0.5 * (UsageDataFreon.RefrCycle.Point5.Temperature + UsageDataFreon.RefrCycle.Point6ss.Temperature), 100.0, UsageDataFreon.AtmPressure), UsageDataFreon.AtmPressure)) * (-UsageDataFreon.CoilCapacity / UsageDataFreon.AirMassFlowrate);
             }
             InputData.AirParametersOut.setTemperature(airOutTemp);
             SetAirOutParametersInitialy();
@@ -302,7 +301,7 @@ namespace CalcCoil.Coils.Freon
 
         private void mainAirCalc()
         {
-            UsageDataFreon.setFluidDataEvap(0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate);
+            UsageDataFreon.setFluidDataEvap(0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersIn.Temperature.Value, InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersOut.Temperature.Value, InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate);
 
             int circuitsNo = Math.Max(UsageDataFreon._stepsCount * 2, CommonCoilCalculation.GetEvaporatorMinCircNumber(UsageDataFreon.FreonMassFlowRate / UsageDataFreon.RefrCycle.Point5s.Density, CoilDimensions._tubesInnerDiameter));
             UsageData.SetRowsCircuits(UsageData.RowsNumber, circuitsNo);
@@ -323,7 +322,7 @@ namespace CalcCoil.Coils.Freon
                 if (i == 7 || i == 9 || i == 11) continue;
                 bool solutionFoundPerCurRow = false;
                 int[] hydraulicCircuitsPerCurRow = CommonCoilCalculation.hydraulicCircuits(i, FreonCoilDimensions.TubesNumberPerHeight, circuitsNo);
-                if (UsageDataFreon.manualRezimas == true)
+                if (UsageDataFreon.manualRezimas)
                 {
                     hydraulicCircuitsPerCurRow = hydraulicCircuitsPerCurRow.Where(x => x <= UsageDataFreon._stepsCount * 32).ToArray();
                 }
@@ -344,7 +343,7 @@ namespace CalcCoil.Coils.Freon
                         }
                         solutionFoundPerCurRow = false;
                     }
-                    if (solutionFoundPerCurRow == true)
+                    if (solutionFoundPerCurRow)
                     {
                         ((RefrigerantCycleEvaporator)UsageDataFreon.RefrCycle).EvaporatorCycleFix(_calculatedHydrPd);
 
@@ -364,7 +363,7 @@ namespace CalcCoil.Coils.Freon
                                 FreonCoilDimensions.calculateHeaderEvap(this);
                                 FreonCoilDimensions.setInitialDimensions(this);
                                 FreonCoilDimensions.calculateFinsAreas(CoilDimensions.GeometryType == GeometryType.G1);
-                                UsageDataFreon.setFluidDataEvap(0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate);
+                                UsageDataFreon.setFluidDataEvap(0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersIn.Temperature.Value, InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersOut.Temperature.Value, InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate);
 
                                 calcFixedCoilWorkPointPerformance(i, tmpCircNumber);
                                 UsageDataFreon.setReserves(calcReserve, _surfaceReserve);
@@ -379,7 +378,7 @@ namespace CalcCoil.Coils.Freon
                     }
                 }
             }
-            if (solutionFound == false)
+            if (!solutionFound)
             {
                 ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
                 return;
@@ -451,7 +450,7 @@ namespace CalcCoil.Coils.Freon
             double CC6sh3mm = UsageDataFreon.AirMassFlowrate * (InputData.AirParametersIn.Enthalpy - Math.Max(h2ss, h3ss));
 
             double CCsum = 1 / (ao + hugo + hgo);
-            double t2s = (double)InputData.AirParametersIn.Temperature.Value - CC6sh3mm / UsageDataFreon.AirMassFlowrate / airHeatCapacity;
+            double t2s = InputData.AirParametersIn.Temperature.Value - CC6sh3mm / UsageDataFreon.AirMassFlowrate / airHeatCapacity;
 
             double Tfpaask = UsageDataFreon.RefrCycle.Point61.Temperature - kk * (InputData.AirParametersIn.Enthalpy - Math.Max(h2ss, h3ss));
             double TemWetP;
@@ -461,7 +460,7 @@ namespace CalcCoil.Coils.Freon
             }
             else
             {
-                TemWetP = ((double)InputData.AirParametersIn.Temperature.Value - t2s) * airHeatCapacity * UsageDataFreon.AirMassFlowrate / UsageDataFreon.minThermalConductance / ((double)InputData.AirParametersIn.Temperature.Value - Tfpaask);
+                TemWetP = (InputData.AirParametersIn.Temperature.Value - t2s) * airHeatCapacity * UsageDataFreon.AirMassFlowrate / UsageDataFreon.minThermalConductance / (InputData.AirParametersIn.Temperature.Value - Tfpaask);
             }
             TemWetP = Math.Min(TemWetP, 0.999);
             double NTUP = 0;
@@ -541,7 +540,7 @@ namespace CalcCoil.Coils.Freon
             {
                 NTUP2 = Math.Log((TemWetP2 - 1) / (TemWetP2 * UsageDataFreon.thermalConductanceRatio - 1)) / (UsageDataFreon.thermalConductanceRatio - 1);
             }
-            double CC7 = NTUP2 * (0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate) / CCsum2;
+            double CC7 = NTUP2 * (0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersIn.Temperature.Value, InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersOut.Temperature.Value, InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate) / CCsum2;
 
             double CC_8_M = UsageDataFreon.CoilCapacity - CC6sh3mm - CC6_mm2 - CC6sh3SEN;
             double Tss_av2 = tSurfaceCalc(FtMerxTin_FtvarTin_PakorektinisTin2, tfout_d, h2_2ss);
@@ -587,15 +586,15 @@ namespace CalcCoil.Coils.Freon
             double humRatioOut;
             if (airInputParameter == InputtedParameterType.AirTemperature)
             {
-                humRatioOut = CommonCoilCalculation.GetHumidityRatio((double)InputData.AirParametersOut.Temperature.Value, 100.0, UsageDataFreon.AtmPressure);
-                _pmin = 0.1 * CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
-                _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersOut.Temperature.Value, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
+                humRatioOut = CommonCoilCalculation.GetHumidityRatio(InputData.AirParametersOut.Temperature.Value, 100.0, UsageDataFreon.AtmPressure);
+                _pmin = 0.1 * CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, InputData.AirParametersOut.Temperature.Value, InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
+                _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, InputData.AirParametersIn.Temperature.Value, InputData.AirParametersOut.Temperature.Value, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
             }
             else
             {
                 humRatioOut = CommonCoilCalculation.GetHumidityRatio(UsageDataFreon.EvaporationTemperature + 3, 100.0, UsageDataFreon.AtmPressure);
-                _pmin = 0.1 * CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, UsageDataFreon.EvaporationTemperature + 3, (double)InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
-                _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, (double)InputData.AirParametersIn.Temperature.Value, UsageDataFreon.EvaporationTemperature + 3, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
+                _pmin = 0.1 * CommonCoilCalculation.SensibleAirCapacity(UsageDataFreon.AirMassFlowrate, UsageDataFreon.EvaporationTemperature + 3, InputData.AirParametersIn.Temperature.Value, humRatioOut, InputData.AirParametersIn.HumRatio, UsageDataFreon.AtmPressure);
+                _pmax = CommonCoilCalculation.GetCoolerCapacityFromSurfaceTemp(UsageDataFreon.AirMassFlowrate, InputData.AirParametersIn.Temperature.Value, UsageDataFreon.EvaporationTemperature + 3, UsageDataFreon.RefrCycle.Point5.Temperature, InputData.AirParametersIn.HumRatio, 100.0, UsageDataFreon.AtmPressure);
             }
             _calculatedMaxCapacity = NumMethods.RootFinding(x => maxCapacityCalcHelper(UsageDataFreon.RowsNumber, UsageDataFreon.CircuitsNumber, x, false), _pmin, _pmax);
             maxCapacityCalcHelper(UsageDataFreon.RowsNumber, UsageDataFreon.CircuitsNumber, _calculatedMaxCapacity, false);
@@ -625,7 +624,7 @@ namespace CalcCoil.Coils.Freon
             {
                 CalcAirOutTempInitialy();
             }
-            UsageDataFreon.setFluidDataEvap(0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersIn.Temperature.Value, (double)InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity((double)InputData.AirParametersOut.Temperature.Value, (double)InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate);
+            UsageDataFreon.setFluidDataEvap(0.5 * (CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersIn.Temperature.Value, InputData.AirParametersIn.RelHumidity.Value, UsageDataFreon.AtmPressure) + CommonCoilCalculation.GetSpecAirHeatCapacity(InputData.AirParametersOut.Temperature.Value, InputData.AirParametersOut.RelHumidity.Value, UsageDataFreon.AtmPressure)) * UsageDataFreon.AirMassFlowrate);
             if (airInputParameter == InputtedParameterType.RowsNumber || UsageDataFreon.RowsNumber > 0)
             {
                 FreonCoilDimensions.calculateHeaderEvap(this);

@@ -1,13 +1,8 @@
 using System;
-
-#region
-
 using System.Linq;
 using System.Text;
 using CalcCoil.Dimensions;
 using CalcCoil.States;
-
-#endregion
 
 namespace CalcCoil.Coils.Freon
 {
@@ -199,7 +194,6 @@ namespace CalcCoil.Coils.Freon
 
 		private double twoPhaseFrictPdEvap(double dPdLlo5s, double Ycoeficcient, double x)
 		{
-			double density2f = 1/((1 - x)/UsageDataFreon.RefrCycle.Point5s.Density + x/UsageDataFreon.RefrCycle.Point6ss.Density);
 			double surfTension = Math.Sqrt(
 				1/((1 - x)/UsageDataFreon.RefrCycle.Point5s.SurfTension + x/UsageDataFreon.RefrCycle.Point6ss.SurfTension)
 				/(9.80665*(UsageDataFreon.RefrCycle.Point5s.Density - UsageDataFreon.RefrCycle.Point6ss.Density)))/
@@ -207,22 +201,20 @@ namespace CalcCoil.Coils.Freon
 			double twoPhaseFrictionConvCorrFactor = (Ycoeficcient*Ycoeficcient*
 				                                         Math.Pow(x, 3) + Math.Pow(1 - x, 1.0/3)*(1 + 2*x*(Ycoeficcient*Ycoeficcient - 1)))
 			                                        *(1 + 1.54*Math.Pow(1 - x, 0.5)*Math.Pow(surfTension, 1.47));
-			double dpLocal = dPdLlo5s*twoPhaseFrictionConvCorrFactor;
-			return dpLocal;
+			return dPdLlo5s*twoPhaseFrictionConvCorrFactor;
 		}
 
 		private double twoPhaseBendsPdEvap(double dPdLlo5s, double dPdLgo6ss, double[] TP2convCorrelationConst,
 			double massFlux, double x)
 		{
 			var TP2Term4 = (dPdLlo5s + 2*x*(dPdLgo6ss - dPdLlo5s))*Math.Pow(1 - x, 1.0/3) + dPdLgo6ss*Math.Pow(x, 3);
-			var dpLocal = TP2convCorrelationConst[0]*Math.Pow(
+			return TP2convCorrelationConst[0]*Math.Pow(
 				massFlux*x*CoilDimensions._tubesInnerDiameter/UsageDataFreon.RefrCycle.Point6ss.DynamicViscosity,
 				TP2convCorrelationConst[1])
 				*Math.Pow(1/x - 1, TP2convCorrelationConst[2])*
 				Math.Pow(UsageDataFreon.RefrCycle.Point5s.Density/UsageDataFreon.RefrCycle.Point6ss.Density,
 					TP2convCorrelationConst[3])
 				*Math.Pow(2*CoilDimensions._tubesInnerDiameter/0.015, TP2convCorrelationConst[4])*TP2Term4;
-			return dpLocal;
 		}
 
 		internal void circuitsStepsCalculation()
@@ -492,25 +484,23 @@ namespace CalcCoil.Coils.Freon
 							  x/UsageDataFreon.RefrCycle.Point3ss.SurfTension);
 			double term5 = massFlux*massFlux/(9.80665*FreonCoilDimensions._tubesInnerDiameter*density2f*density2f);
 			double term6 = massFlux*massFlux*FreonCoilDimensions._tubesInnerDiameter/(surfaceTension2f*density2f);
-			double dpLocal = dPdLlo4*(Ycoeficcient*Ycoeficcient*Math.Pow(x, 3)
+			return dPdLlo4*(Ycoeficcient*Ycoeficcient*Math.Pow(x, 3)
 						 + Math.Pow(1 - Math.Pow(x, 2.59), 0.632)
 						 *
 						 (1 + 2*Math.Pow(x, 1.17)*(Ycoeficcient*Ycoeficcient - 1)
 						  + 0.00775*Math.Pow(x, -0.475)*Math.Pow(term5, 0.535)*Math.Pow(term6, 0.188)));
-			return dpLocal;
 		}
 
 		private double twoPhaseBendsPdCond(double dPdLlo4, double dPdLgo3, double[] TP2convCorrelationConst, double massFlux, double bendRadius, double x)
 		{
 			var TP2Term4 = (dPdLlo4 + 2*x*(dPdLgo3 - dPdLlo4))*Math.Pow(1 - x, 1.0/3) + dPdLgo3*Math.Pow(x, 3);
-			var dpLocal = TP2convCorrelationConst[0]*
+			return TP2convCorrelationConst[0]*
 						 Math.Pow(massFlux*x*FreonCoilDimensions._tubesInnerDiameter/UsageDataFreon.RefrCycle.Point3ss.DynamicViscosity,
 							 TP2convCorrelationConst[1])
 						 *Math.Pow(1/x - 1, TP2convCorrelationConst[2])*
 						 Math.Pow(UsageDataFreon.RefrCycle.Point4s.Density/UsageDataFreon.RefrCycle.Point3ss.Density,
 							 TP2convCorrelationConst[3])
 						 *Math.Pow(2*FreonCoilDimensions._tubesInnerDiameter/bendRadius, TP2convCorrelationConst[4])*TP2Term4;
-			return dpLocal;
 		}
 
 		internal void calculateAirDp(double adryratio, ref double _dryAirPressureDrop, ref double _wetAirPressureDrop)
@@ -1484,7 +1474,7 @@ namespace CalcCoil.Coils.Freon
 				var pdLocFeederInlet = twoPhaseKGamma*0.5*fCoeffInletFeederSum*feederFlowMassFlux*feederFlowMassFlux;
 				distribPd[step] = 0.001*(pdLocInletToDistr + pdLocFeederInlet);
 
-				if ((feederPd[step] + distribPd[step]) > 80 && perskaiciavimas == false && FreonCoilDimensions.connectionSizeAuto == true)
+				if ((feederPd[step] + distribPd[step]) > 80 && !perskaiciavimas && FreonCoilDimensions.connectionSizeAuto)
 				{
 					FreonCoilDimensions.feederInDiameter[step] = 4.35;
 					feederIncr = true;
@@ -1492,14 +1482,10 @@ namespace CalcCoil.Coils.Freon
 				distributorPressurePD[step] = feederPd[step] + distribPd[step];
 			}
 
-			if (feederIncr == true)
+			if (feederIncr)
 			{
 				pdCapcDist(true);
 				return;
-			}
-			if (perskaiciavimas == true)
-			{
-				var index = Array.IndexOf(distributorPressurePD, distributorPressurePD.Max());
 			}
 		}
 

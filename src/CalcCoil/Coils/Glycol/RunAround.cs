@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using CalcCoil.Coils.Water;
 using CalcCoil.States;
 
@@ -41,7 +40,7 @@ namespace CalcCoil.Coils.Glycol
                 WaterHeater.WaterCoilDimensions.setInitialDimensions(10); //10 is an initial guess. It can be arbitrary
                 WaterHeater.WaterCoilDimensions.calculateFinsAreas();
 
-                int m = Convert.ToInt32(WaterHeater.UsageData.RowsNumber);
+                int m = WaterHeater.UsageData.RowsNumber;
                 int[] circuits = CommonCoilCalculation.HydraulicCircuits(m, WaterHeater.WaterCoilDimensions.TubesNumberPerHeight);
                 Array.Reverse(circuits);
                 foreach (var itemCircs in circuits)
@@ -286,7 +285,6 @@ namespace CalcCoil.Coils.Glycol
             const double fAr = 15 / 1000.0; //в метрах
             double fRad = WaterCooler.WaterCoilDimensions._tubesOuterDiameterAnd2Foil / 2;
             double rFinRad = 0.5 * Math.Sqrt(fAr * fAr + 0.0006749604);
-            var check = 1 / WaterCooler.WaterCoilDimensions._intExtAreaRatio;
             var ksiCooler = Math.Sqrt(2 * externalHOcoef / (205 * WaterCooler.WaterCoilDimensions.FinThickeness));
             double corFinRad;
             if (WaterCooler.UsageDataWater.RowsNumber == 1)

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using CalcCoil.States;
 using System.Reflection;
@@ -422,7 +421,7 @@ namespace CalcCoil.Coils.Water
                         optim = false;
                     }
                 }
-                if (optim == false) continue;
+                if (!optim) continue;
 
                 _surfaceReserve = 0.0;
                 calcFixedCoilWorkPointPerformance(rowsTmp, finCirc);
@@ -452,7 +451,7 @@ namespace CalcCoil.Coils.Water
                 }
             }
 
-            if (solutionFound == false)
+            if (!solutionFound)
             {
                 ErrorInfo.ErrorCode = ErrorCodes.ProductiveSolutionNotFound;
                 return;
