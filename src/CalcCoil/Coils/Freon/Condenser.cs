@@ -58,7 +58,7 @@ namespace CalcCoil.Coils.Freon
             double reserve = CommonCoilCalculation.getReserve(_calculatedMaxCapacity, UsageDataFreon.CoilCapacity);
 
             if (airInputParameter != InputtedParameterType.RowsNumber)
-                TmpPCalcfinalForFixedPart(UsageDataFreon.CoilCapacity);
+                CalcFixedAtCapacity(UsageDataFreon.CoilCapacity);
 
             UsageDataFreon.setReserves(reserve, _surfaceReserve);
 
@@ -104,7 +104,7 @@ namespace CalcCoil.Coils.Freon
             SetFinalResults();
         }
 
-        private void TmpPCalcfinalForFixedPart(double capacity)
+        private void CalcFixedAtCapacity(double capacity)
         {
             UsageDataFreon.setCapacity(capacity);
             CalcAndSetFreonFlowrate();

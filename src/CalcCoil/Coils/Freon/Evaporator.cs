@@ -71,8 +71,8 @@ namespace CalcCoil.Coils.Freon
             }
             if (airInputParameter == InputtedParameterType.AirTemperature)
             {
-                double capacity = NumMethods.RootFinding(x => TmpPCalcTfinalForFixed(x), _pmin, _pmax);
-                TmpPCalcTfinalForFixed(capacity);
+                double capacity = NumMethods.RootFinding(x => AirOutTempDeviationAtCapacity(x), _pmin, _pmax);
+                AirOutTempDeviationAtCapacity(capacity);
                 _calculatedHydrPd = calculateEvapDp();
                 ((RefrigerantCycleEvaporator)UsageDataFreon.RefrCycle).EvaporatorCycleFix(_calculatedHydrPd);
             }
@@ -88,7 +88,7 @@ namespace CalcCoil.Coils.Freon
             double reserve = CommonCoilCalculation.getReserve(_calculatedMaxCapacity, UsageDataFreon.CoilCapacity);
             if (airInputParameter != InputtedParameterType.RowsNumber)
             {
-                TmpPCalcfinalForFixedPart(UsageDataFreon.CoilCapacity);
+                CalcFixedAtCapacity(UsageDataFreon.CoilCapacity);
             }
             UsageDataFreon.setReserves(reserve, _surfaceReserve);
             SetFinalResults();
@@ -232,13 +232,13 @@ namespace CalcCoil.Coils.Freon
             InputData.AirParametersOut.setMainParameters(UsageDataFreon.AtmPressure);
         }
 
-        private double TmpPCalcTfinalForFixed(double capacity)
+        private double AirOutTempDeviationAtCapacity(double capacity)
         {
-            TmpPCalcfinalForFixedPart(capacity);
+            CalcFixedAtCapacity(capacity);
             return _t2final - UsageDataFreon.AirOutTemp.Value;
         }
 
-        private void TmpPCalcfinalForFixedPart(double capacity)
+        private void CalcFixedAtCapacity(double capacity)
         {
             UsageDataFreon.setCapacity(capacity);
             CalcAndSetFreonFlowrate();

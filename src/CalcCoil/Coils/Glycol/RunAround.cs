@@ -108,7 +108,7 @@ namespace CalcCoil.Coils.Glycol
         private void IncreaseFlowrate()
         {
             double vol = WaterHeater.UsageDataWater.FluidVolFlowrate;
-            double tmpVol = NumMethods.RootFinding(x => TmpPCalcHydrPd(x) - 0.5 * systemPD, 0.5 * vol, 2 * vol, 0.1, true);
+            double tmpVol = NumMethods.RootFinding(x => HeaterWaterDpAtFlowrate(x) - 0.5 * systemPD, 0.5 * vol, 2 * vol, 0.1, true);
             WaterHeater.UsageDataWater.setVolFlowrate(tmpVol);
             WaterCooler.UsageDataWater.setVolFlowrate(tmpVol);
 
@@ -125,7 +125,7 @@ namespace CalcCoil.Coils.Glycol
             double tw2First = firstguess();
             tw2First = Math.Max(tw2First, glycolFreezeTemp);
 
-            waterTemp = NumMethods.RootFinding(x => tmpcalc(x, mode), tw2First - 4, tw2First + 6, 0.001, false);
+            waterTemp = NumMethods.RootFinding(x => surfaceReserveAtWaterTemp(x, mode), tw2First - 4, tw2First + 6, 0.001, false);
             if (waterTemp == -100) //solution not found
             {
                 solutionFound = false;
@@ -313,7 +313,7 @@ namespace CalcCoil.Coils.Glycol
                 WaterHeater.UsageDataWater.WaterPressure);
             double guessFlowrateM3H = WaterHeater.UsageData.AirMassFlowrate * 1000 / guessFLowrate / fluidDensityCooler * 1000 * 3600;
 
-            double tmpGuessFLowrate = NumMethods.RootFinding(x => TmpPCalcHydrPd(x) - 0.5 * systemPD * 0.95, 0.5 * guessFlowrateM3H, 2 * guessFlowrateM3H, 0.1, true);
+            double tmpGuessFLowrate = NumMethods.RootFinding(x => HeaterWaterDpAtFlowrate(x) - 0.5 * systemPD * 0.95, 0.5 * guessFlowrateM3H, 2 * guessFlowrateM3H, 0.1, true);
             guessFlowrateM3H = Math.Max(guessFlowrateM3H, tmpGuessFLowrate);
 
             WaterHeater.UsageDataWater.setVolFlowrate(guessFlowrateM3H);
@@ -415,14 +415,14 @@ namespace CalcCoil.Coils.Glycol
         #endregion
 
         #region Методы
-        private double TmpPCalcHydrPd(double volFlowRate)
+        private double HeaterWaterDpAtFlowrate(double volFlowRate)
         {
             WaterHeater.UsageDataWater.setVolFlowrate(volFlowRate);
             return WaterHeater.calculateWaterDp(
                     WaterHeater.UsageDataWater.RowsNumber, WaterHeater.UsageDataWater.CircuitsNumber);
         }
 
-        private double tmpcalc(double waterTempGuess, int mode)
+        private double surfaceReserveAtWaterTemp(double waterTempGuess, int mode)
         {
 
             _tw2 = waterTempGuess - 10;
@@ -581,7 +581,7 @@ namespace CalcCoil.Coils.Glycol
             double guessFluidFLowrate = WaterHeater.UsageData.AirMassFlowrate * 1000 /
                 (0.5 * (WaterHeater.InputData.WaterParametersIn.HeatCapacity + WaterHeater.InputData.WaterParametersOut.HeatCapacity)) /
                 WaterHeater.UsageDataWater.averageFluidDensity * 1000 * 3600;
-            double minFlowratem3H = NumMethods.RootFinding(x => TmpPCalcHydrPd(x) - 0.5 * systemPD, 0.5 * guessFluidFLowrate, 2 * guessFluidFLowrate, 0.1, true);
+            double minFlowratem3H = NumMethods.RootFinding(x => HeaterWaterDpAtFlowrate(x) - 0.5 * systemPD, 0.5 * guessFluidFLowrate, 2 * guessFluidFLowrate, 0.1, true);
 
             double maxTubeFlow = 2 * Math.PI / 4 * Math.Pow(WaterHeater.WaterCoilDimensions._tubesInnerDiameter, 2) * WaterHeater.UsageDataWater.CircuitsNumber * 3600000;
             double minTubeFlow = 0.5 * Math.PI / 4 * Math.Pow(WaterHeater.WaterCoilDimensions._tubesInnerDiameter, 2) * WaterHeater.UsageDataWater.CircuitsNumber * 3600000;
@@ -632,7 +632,7 @@ namespace CalcCoil.Coils.Glycol
             if (oldFinnedLength != WaterHeater.WaterCoilDimensions.FinnedLength + WaterCooler.WaterCoilDimensions.FinnedLength
                 || oldOverallLength != WaterHeater.WaterCoilDimensions.OverallLength + WaterCooler.WaterCoilDimensions.OverallLength)
             {
-                return tmpcalc(waterTempGuess, mode);
+                return surfaceReserveAtWaterTemp(waterTempGuess, mode);
             }
 
             double velo = CommonCoilCalculation.getFluidVelocity(

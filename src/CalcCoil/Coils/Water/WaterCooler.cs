@@ -85,8 +85,8 @@ namespace CalcCoil.Coils.Water
 
             if (airInputParameter == InputtedParameterType.AirTemperature)
             {
-                double capacity = NumMethods.RootFinding((x) => TmpPCalcTfinalForFixed(x), _pmin, _pmax, 0.001, true);
-                TmpPCalcTfinalForFixed(capacity);
+                double capacity = NumMethods.RootFinding((x) => AirOutTempDeviationAtCapacity(x), _pmin, _pmax, 0.001, true);
+                AirOutTempDeviationAtCapacity(capacity);
             }
             else if (airInputParameter == InputtedParameterType.Capacity)
             {
@@ -98,7 +98,7 @@ namespace CalcCoil.Coils.Water
 
             if (airInputParameter != InputtedParameterType.RowsNumber)
             {
-                TmpPCalcfinalForFixedPart(UsageDataWater.CoilCapacity);
+                CalcFixedAtCapacity(UsageDataWater.CoilCapacity);
             }
             UsageDataWater.setReserves(reserve, _surfaceReserve);
             SetFinalResults();
@@ -241,8 +241,8 @@ namespace CalcCoil.Coils.Water
                     if (_t2final < UsageDataWater.AirOutTemp)
                     {
                         UsageDataWater.SetRowsCircuits(rowsTmp, circuits[circuits.Length - 1]);
-                        double capacity = NumMethods.RootFinding((x) => TmpPCalcTfinalForFixed(x), _pmin, _pmax, 0.001, true);
-                        TmpPCalcTfinalForFixed(capacity);
+                        double capacity = NumMethods.RootFinding((x) => AirOutTempDeviationAtCapacity(x), _pmin, _pmax, 0.001, true);
+                        AirOutTempDeviationAtCapacity(capacity);
                         WaterCoilDimensions.calculateHeader(UsageDataWater.FluidVolFlowrate, UsageDataWater.averageFluidDensity, UsageDataWater.averageDynamicFluidViscosity);
                         _calculatedHydrPd = calculateWaterDp(UsageDataWater.RowsNumber, UsageDataWater.CircuitsNumber);
 
@@ -251,8 +251,8 @@ namespace CalcCoil.Coils.Water
                             foreach (int circTmp in circuits)
                             {
                                 UsageDataWater.SetRowsCircuits(rowsTmp, circTmp);
-                                capacity = NumMethods.RootFinding((x) => TmpPCalcTfinalForFixed(x), _pmin, _pmax, 0.001, true);
-                                TmpPCalcTfinalForFixed(capacity);
+                                capacity = NumMethods.RootFinding((x) => AirOutTempDeviationAtCapacity(x), _pmin, _pmax, 0.001, true);
+                                AirOutTempDeviationAtCapacity(capacity);
 
                                 if (_t2final - UsageDataWater.AirOutTemp < 0.01 && _surfaceReserve > UsageDataWater.MinReserveSurface)
                                 {
@@ -314,13 +314,13 @@ namespace CalcCoil.Coils.Water
             InputData.AirParametersOut.setMainParameters(UsageDataWater.AtmPressure);
         }
 
-        private double TmpPCalcTfinalForFixed(double capacity)
+        private double AirOutTempDeviationAtCapacity(double capacity)
         {
-            TmpPCalcfinalForFixedPart(capacity);
+            CalcFixedAtCapacity(capacity);
             return _t2final - (double)UsageDataWater.AirOutTemp;
         }
 
-        private void TmpPCalcfinalForFixedPart(double capacity)
+        private void CalcFixedAtCapacity(double capacity)
         {
             UsageDataWater.setCapacity(capacity);
             if (waterInputParameter == InputtedParameterType.WaterFlow)

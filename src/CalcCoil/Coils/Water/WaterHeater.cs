@@ -32,9 +32,6 @@ namespace CalcCoil.Coils.Water
 
             InputData.AirParametersIn.setMainParameters(UsageDataWater.AtmPressure);
 
-            // 1. oras
-
-            // 1.1.
             if (UsageDataWater.AirOutTemp != null)
             {
                 airInputParameter = InputtedParameterType.AirTemperature;
@@ -52,9 +49,7 @@ namespace CalcCoil.Coils.Water
             {
                 airInputParameter = InputtedParameterType.RowsNumber;
             }
-            // 1.1. end
 
-            // 1.2.
             if (UsageDataWater.WaterOutTemp != null)
             {
                 waterInputParameter = InputtedParameterType.WaterTemperature;
@@ -70,9 +65,7 @@ namespace CalcCoil.Coils.Water
                 if (airInputParameter != InputtedParameterType.RowsNumber)
                     CalcWaterTemp();
             }
-            // 1.2. end
 
-            // 1.3.
             if(airInputParameter != InputtedParameterType.RowsNumber)
             {
                 UsageDataWater.setFluidData(InputData.WaterParametersOut.Temperature.Value,
@@ -88,7 +81,7 @@ namespace CalcCoil.Coils.Water
             else
             {
                 calcFixedCoilMaxPerformance();
-                TmpPCalcfinalForFixedPart(UsageDataWater.CoilCapacity);
+                CalcFixedAtCapacity(UsageDataWater.CoilCapacity);
             }
 
             SetFinalResults();
@@ -100,9 +93,6 @@ namespace CalcCoil.Coils.Water
 
             InputData.AirParametersIn.setMainParameters(UsageDataWater.AtmPressure);
 
-            // 1. oras
-
-            // 1.1.
             if (UsageDataWater.AirOutTemp != null)
             {
                 airInputParameter = InputtedParameterType.AirTemperature;
@@ -120,9 +110,7 @@ namespace CalcCoil.Coils.Water
             {
                 airInputParameter = InputtedParameterType.RowsNumber;
             }
-            // 1.1. end
 
-            // 1.2.
             if (UsageDataWater.WaterOutTemp != null)
             {
                 waterInputParameter = InputtedParameterType.WaterTemperature;
@@ -138,9 +126,7 @@ namespace CalcCoil.Coils.Water
                 if (airInputParameter != InputtedParameterType.RowsNumber)
                     CalcWaterTemp();
             }
-            // 1.2. end
 
-            // 1.3.
             if (airInputParameter != InputtedParameterType.RowsNumber)
             {
                 mainAirCalc();
@@ -152,13 +138,11 @@ namespace CalcCoil.Coils.Water
                 UsageDataWater.setReserves(CommonCoilCalculation.getReserve(_calculatedMaxCapacity, UsageDataWater.CoilCapacity),
                     _surfaceReserve);
             }
-            // 1.3. end
 
             SetFinalResults();
         }
 
-        // calculate capacity from part 1
-        private void TmpPCalcfinalForFixedPart(double capacity)
+        private void CalcFixedAtCapacity(double capacity)
         {
             UsageDataWater.setCapacity(capacity);
 
