@@ -466,10 +466,10 @@ namespace CalcCoil.Coils.Water
                 UsageDataWater.prandtlNumber, WaterCoilDimensions._tubesInnerDiameter, WaterCoilDimensions.FinnedLength),
                 UsageDataWater.averageThermalConductivity, WaterCoilDimensions._tubesInnerDiameter);
 
-            double aHoldPlusaMid = (0.001 * WaterCoilDimensions.FinnedLength - WaterCoilDimensions.FinThickeness * WaterCoilDimensions.FinsNumberPerCoil) *
+            double freeFlowArea = (0.001 * WaterCoilDimensions.FinnedLength - WaterCoilDimensions.FinThickeness * WaterCoilDimensions.FinsNumberPerCoil) *
             (0.001 * WaterCoilDimensions.FinnedHeight - WaterCoilDimensions.TubesNumberPerHeight * WaterCoilDimensions._tubesOuterDiameterAnd2Foil);
 
-            double airVelocity = UsageDataWater.AirMassFlowrate / aHoldPlusaMid;
+            double airVelocity = UsageDataWater.AirMassFlowrate / freeFlowArea;
             double ro = 0.5 * (InputData.AirParametersIn.Density + InputData.AirParametersOut.Density);
             double dynVisc = 0.5 * (InputData.AirParametersIn.DynamicViscosity + InputData.AirParametersOut.DynamicViscosity);
             double specHeat = 0.5 * (InputData.AirParametersIn.SpecHeatCapacity + InputData.AirParametersOut.SpecHeatCapacity);
@@ -479,28 +479,28 @@ namespace CalcCoil.Coils.Water
                                                                         CoilDimensions.FinThickeness, CoilDimensions.FoilType);
 
             double finSurfArea = WaterCoilDimensions._oneRowFinSurfaceArea * WaterCoilDimensions.FinsNumberPerCoil * rowsNumber;
-            double uXare = WaterCoilDimensions._oneRowKakliukuArea * rowsNumber;
-            double aThroaterd = WaterCoilDimensions._oneRowExternalSurfaceArea * rowsNumber;
+            double collarsArea = WaterCoilDimensions._oneRowKakliukuArea * rowsNumber;
+            double externalArea = WaterCoilDimensions._oneRowExternalSurfaceArea * rowsNumber;
             double kR = 1.0 / WaterCoilDimensions._intExtAreaRatio;
 
             double s = 0.015;
             double r = WaterCoilDimensions._tubesOuterDiameterAnd2Foil / 2.0;
-            double ksi = 0.5 * Math.Sqrt(s * s + 0.0006749604);
-            double mStep = Math.Sqrt(2.0 * hOS / (205.0 * WaterCoilDimensions.FinThickeness));
-            double efec;
+            double halfDiagonal = 0.5 * Math.Sqrt(s * s + 0.0006749604);
+            double finParameter = Math.Sqrt(2.0 * hOS / (205.0 * WaterCoilDimensions.FinThickeness));
+            double radiusRatio;
 
             if (rowsNumber == 1)
             {
-                efec = 1.28 * (s / r) * Math.Sqrt(ksi / s - 0.2);
+                radiusRatio = 1.28 * (s / r) * Math.Sqrt(halfDiagonal / s - 0.2);
             }
             else
             {
-                efec = 1.27 * (s / r) * Math.Sqrt(ksi / s - 0.3);
+                radiusRatio = 1.27 * (s / r) * Math.Sqrt(halfDiagonal / s - 0.3);
             }
 
-            double psiKsi = (efec - 1.0) * (1.0 + 0.35 * Math.Log(efec));
-            double finE = (Math.Tanh(mStep * psiKsi * r) / (mStep * psiKsi * r) * finSurfArea + uXare) / aThroaterd;
-            double f = (1.0 - finE) / finE;
+            double radiusFactor = (radiusRatio - 1.0) * (1.0 + 0.35 * Math.Log(radiusRatio));
+            double surfaceEfficiency = (Math.Tanh(finParameter * radiusFactor * r) / (finParameter * radiusFactor * r) * finSurfArea + collarsArea) / externalArea;
+            double f = (1.0 - surfaceEfficiency) / surfaceEfficiency;
 
             double oneOnK_uA1 = 1.0 / alpha1 * kR;
             double one_Ph = 1.0 / hOS;
@@ -519,42 +519,42 @@ namespace CalcCoil.Coils.Water
             double oneOnKN = walRev + oneOnK_Sa;
             double oneOnKNoper = (oneOnKN + oneOnK_uA1) / (specHeat * hK);
 
-            double tOut = ((double)InputData.WaterParametersOut.Temperature - (double)InputData.WaterParametersIn.Temperature) / (InputData.AirParametersIn.Enthalpy - enthalpyOut);
-            double humIn = Math.Min(((InputData.AirParametersIn.DewPointTemperature - (double)InputData.WaterParametersOut.Temperature + InputData.AirParametersIn.Enthalpy * tOut + oneOnKNoper * InputData.AirParametersIn.DewPointEnthalpy) / (oneOnKNoper + tOut)), InputData.AirParametersIn.Enthalpy);
+            double waterTempSlope = ((double)InputData.WaterParametersOut.Temperature - (double)InputData.WaterParametersIn.Temperature) / (InputData.AirParametersIn.Enthalpy - enthalpyOut);
+            double wetBoundaryEnthalpy = Math.Min(((InputData.AirParametersIn.DewPointTemperature - (double)InputData.WaterParametersOut.Temperature + InputData.AirParametersIn.Enthalpy * waterTempSlope + oneOnKNoper * InputData.AirParametersIn.DewPointEnthalpy) / (oneOnKNoper + waterTempSlope)), InputData.AirParametersIn.Enthalpy);
 
-            double tOut1 = (double)InputData.WaterParametersOut.Temperature - tOut * (InputData.AirParametersIn.Enthalpy - humIn);
-            double tm1 = 0.5 * (tOut1 + (double)InputData.WaterParametersIn.Temperature);
-            double hMid1 = 0.5 * (humIn + enthalpyOut);
+            double boundaryWaterTemp = (double)InputData.WaterParametersOut.Temperature - waterTempSlope * (InputData.AirParametersIn.Enthalpy - wetBoundaryEnthalpy);
+            double tm1 = 0.5 * (boundaryWaterTemp + (double)InputData.WaterParametersIn.Temperature);
+            double hMid1 = 0.5 * (wetBoundaryEnthalpy + enthalpyOut);
             double tSurf = tSurfaceCalc(oneOnKNoper, tm1, hMid1);
             double deriv = NumMethods.DerivativeOh4Central1((x) => CoolProp.HAPropsSI("Hda", "T", 273.15 + x, "R", 1.0, "P", UsageData.AtmPressure), tSurf, 0.01) / specHeat / hK;
 
             double oneOnKNoper2 = (f / deriv + walRev + oneOnK_uA1) / (specHeat * hK);
-            humIn = Math.Min(((InputData.AirParametersIn.DewPointTemperature - (double)InputData.WaterParametersOut.Temperature + InputData.AirParametersIn.Enthalpy * tOut + oneOnKNoper2 * InputData.AirParametersIn.DewPointEnthalpy) / (oneOnKNoper2 + tOut)), InputData.AirParametersIn.Enthalpy);
+            wetBoundaryEnthalpy = Math.Min(((InputData.AirParametersIn.DewPointTemperature - (double)InputData.WaterParametersOut.Temperature + InputData.AirParametersIn.Enthalpy * waterTempSlope + oneOnKNoper2 * InputData.AirParametersIn.DewPointEnthalpy) / (oneOnKNoper2 + waterTempSlope)), InputData.AirParametersIn.Enthalpy);
 
-            double qdr = UsageDataWater.AirMassFlowrate * (InputData.AirParametersIn.Enthalpy - Math.Max(humIn, enthalpyOut));
+            double qdr = UsageDataWater.AirMassFlowrate * (InputData.AirParametersIn.Enthalpy - Math.Max(wetBoundaryEnthalpy, enthalpyOut));
             double KN = 1.0 / (one_Ph + oneOnKN + oneOnK_uA1);
 
             double minHeatCapR = UsageDataWater.minThermalConductance;
-            double humRatioR = UsageDataWater.thermalConductanceRatio;
+            double capacityRateRatio = UsageDataWater.thermalConductanceRatio;
             double cOne = (double)InputData.AirParametersIn.Temperature - qdr / UsageDataWater.AirMassFlowrate / specHeat;
-            double cTwo = (double)InputData.WaterParametersOut.Temperature - tOut * (InputData.AirParametersIn.Enthalpy - Math.Max(humIn, enthalpyOut));
+            double cTwo = (double)InputData.WaterParametersOut.Temperature - waterTempSlope * (InputData.AirParametersIn.Enthalpy - Math.Max(wetBoundaryEnthalpy, enthalpyOut));
             if (cOne < cTwo) cOne = cTwo + 0.01;
             double tminThermalParameter_fin = ((double)InputData.AirParametersIn.Temperature - cOne) * specHeat * UsageDataWater.AirMassFlowrate / minHeatCapR / ((double)InputData.AirParametersIn.Temperature - cTwo);
-            double Eff;
-            if (humRatioR == 1.0)
+            double ntu;
+            if (capacityRateRatio == 1.0)
             {
-                Eff = tminThermalParameter_fin / (1.0 - tminThermalParameter_fin);
+                ntu = tminThermalParameter_fin / (1.0 - tminThermalParameter_fin);
             }
             else
             {
-                Eff = Math.Log((tminThermalParameter_fin - 1.0) / (tminThermalParameter_fin * humRatioR - 1.0)) / (humRatioR - 1.0);
+                ntu = Math.Log((tminThermalParameter_fin - 1.0) / (tminThermalParameter_fin * capacityRateRatio - 1.0)) / (capacityRateRatio - 1.0);
             }
-            double UA_fin = Eff * minHeatCapR / KN;
+            double UA_fin = ntu * minHeatCapR / KN;
             double qdr_ft = UsageDataWater.CoilCapacity - qdr;
-            double tSat1_fin = tSurfaceCalc(oneOnKNoper2, cTwo, humIn);
+            double tSat1_fin = tSurfaceCalc(oneOnKNoper2, cTwo, wetBoundaryEnthalpy);
             double tSat2_fin = tSurfaceCalc(oneOnKNoper2, (double)InputData.WaterParametersIn.Temperature, enthalpyOut);
-            double humSat1_fin = Math.Min(CoolProp.HAPropsSI("Hda", "T", 273.15 + tSat1_fin, "R", 1.0, "P", UsageDataWater.AtmPressure), humIn - 0.1);
-            double humSat2_fin = Math.Min(CoolProp.HAPropsSI("Hda", "T", 273.15 + tSat2_fin, "R", 1.0, "P", UsageDataWater.AtmPressure), enthalpyOut - 0.1);
+            double enthalpySat1_fin = Math.Min(CoolProp.HAPropsSI("Hda", "T", 273.15 + tSat1_fin, "R", 1.0, "P", UsageDataWater.AtmPressure), wetBoundaryEnthalpy - 0.1);
+            double enthalpySat2_fin = Math.Min(CoolProp.HAPropsSI("Hda", "T", 273.15 + tSat2_fin, "R", 1.0, "P", UsageDataWater.AtmPressure), enthalpyOut - 0.1);
             double basisSensHeatExchCoef_fin, SensHeatExchCoef_fin, UAdry_fin;
             if (Math.Abs(qdr_ft) < 0.00001)
             {
@@ -563,16 +563,16 @@ namespace CalcCoil.Coils.Water
             }
             else
             {
-                double assed = Math.Max(humIn, enthalpyOut) - humSat1_fin - (enthalpyOut - humSat2_fin);
-                double assrad = (Math.Max(humIn, enthalpyOut) - humSat1_fin) / (enthalpyOut - humSat2_fin);
-                if (assrad <= 0.0) assrad = 0.001;
-                if (assrad == 1.0) assrad = 0.999;
-                if (assed == 0.0) assed = 0.001;
-                basisSensHeatExchCoef_fin = assed / Math.Log(assrad);
+                double enthalpyDiffChange = Math.Max(wetBoundaryEnthalpy, enthalpyOut) - enthalpySat1_fin - (enthalpyOut - enthalpySat2_fin);
+                double enthalpyDiffRatio = (Math.Max(wetBoundaryEnthalpy, enthalpyOut) - enthalpySat1_fin) / (enthalpyOut - enthalpySat2_fin);
+                if (enthalpyDiffRatio <= 0.0) enthalpyDiffRatio = 0.001;
+                if (enthalpyDiffRatio == 1.0) enthalpyDiffRatio = 0.999;
+                if (enthalpyDiffChange == 0.0) enthalpyDiffChange = 0.001;
+                basisSensHeatExchCoef_fin = enthalpyDiffChange / Math.Log(enthalpyDiffRatio);
                 SensHeatExchCoef_fin = specHeat * hK * qdr_ft / basisSensHeatExchCoef_fin;
             }
             UAdry_fin = SensHeatExchCoef_fin + UA_fin;
-            _surfaceReserve = CommonCoilCalculation.getReserve(aThroaterd, UAdry_fin);
+            _surfaceReserve = CommonCoilCalculation.getReserve(externalArea, UAdry_fin);
             _dryRatio = UA_fin / UAdry_fin;
 
             if (Math.Abs(_dryRatio - 1.0) < 0.001)
@@ -581,9 +581,9 @@ namespace CalcCoil.Coils.Water
             }
             else
             {
-                _t2initial = ((cOne - 0.5 * (tSat1_fin + tSat2_fin)) * enthalpyOut + 0.5 * (tSat1_fin + tSat2_fin) * humIn -
+                _t2initial = ((cOne - 0.5 * (tSat1_fin + tSat2_fin)) * enthalpyOut + 0.5 * (tSat1_fin + tSat2_fin) * wetBoundaryEnthalpy -
                     CoolProp.HAPropsSI("Hda", "T", 273.15 + 0.5 * (tSat2_fin + tSat1_fin), "R", 1.0, "P", UsageDataWater.AtmPressure)
-                    * cOne) / (humIn - CoolProp.HAPropsSI("Hda", "T", 273.15 + 0.5 * (tSat2_fin + tSat1_fin), "R", 1.0, "P", UsageDataWater.AtmPressure));
+                    * cOne) / (wetBoundaryEnthalpy - CoolProp.HAPropsSI("Hda", "T", 273.15 + 0.5 * (tSat2_fin + tSat1_fin), "R", 1.0, "P", UsageDataWater.AtmPressure));
             }
             _relHum2 = 100.0 * Math.Min(CoolProp.HAPropsSI("R", "Hda", enthalpyOut, "T", 273.15 + _t2initial, "P", UsageDataWater.AtmPressure), 1.0);
             _t2final = CoolProp.HAPropsSI("T", "R", 0.01 * _relHum2, "Hda", enthalpyOut, "P", UsageDataWater.AtmPressure) - 273.15;

@@ -511,17 +511,17 @@ namespace CalcCoil.Coils.Water
             double finsArea = WaterCoilDimensions._oneRowFinSurfaceArea * WaterCoilDimensions.FinsNumberPerCoil * rowsNumber; // finų plotas
             double collarsArea = WaterCoilDimensions._oneRowKakliukuArea * rowsNumber; // kakliukų plotas
             double externalArea = WaterCoilDimensions._oneRowExternalSurfaceArea * rowsNumber; // išorinis ritės plotas
-            double kk_Ef19 = 0.015;
+            double halfTubePitch = 0.015;
             double tubeRadius = WaterCoilDimensions._tubesOuterDiameterAnd2Foil / 2;
-            double halfDiagonal = 0.5 * Math.Sqrt(kk_Ef19 * kk_Ef19 + 0.02598 * 0.02598);
-            double kk_Ef20 = Math.Sqrt(2 * outsideCoef / (205 * WaterCoilDimensions.FinThickeness));
+            double halfDiagonal = 0.5 * Math.Sqrt(halfTubePitch * halfTubePitch + 0.02598 * 0.02598);
+            double finParameter = Math.Sqrt(2 * outsideCoef / (205 * WaterCoilDimensions.FinThickeness));
             double radiusRatio;
             if (rowsNumber == 1)
-                radiusRatio = 1.28 * kk_Ef19 / tubeRadius * Math.Sqrt(halfDiagonal / kk_Ef19 - 0.2);
+                radiusRatio = 1.28 * halfTubePitch / tubeRadius * Math.Sqrt(halfDiagonal / halfTubePitch - 0.2);
             else
-                radiusRatio = 1.27 * kk_Ef19 / tubeRadius * Math.Sqrt(halfDiagonal / kk_Ef19 - 0.3);
+                radiusRatio = 1.27 * halfTubePitch / tubeRadius * Math.Sqrt(halfDiagonal / halfTubePitch - 0.3);
             double radiusFactor = (radiusRatio - 1) * (1 + 0.35 * Math.Log(radiusRatio));
-            double finEfficiency = Math.Tanh(kk_Ef20 * radiusFactor * tubeRadius) / (kk_Ef20 * radiusFactor * tubeRadius);
+            double finEfficiency = Math.Tanh(finParameter * radiusFactor * tubeRadius) / (finParameter * radiusFactor * tubeRadius);
             double od = (finEfficiency * finsArea + collarsArea) / externalArea;
             double oru = (1 - od) / od;
             double userReduced = 1 / (1 / insideCoef / WaterCoilDimensions._intExtAreaRatio + 1 / outsideCoef +
