@@ -129,45 +129,45 @@ namespace CalcCoil
 
         internal static double MassRatioFromVol(double t, FluidType glikolis, double volRatio, int waterPressure = 250000)
         {
-            double triu = 1000;
-            double kitas = 0;
+            double glycolDensity = 1000;
+            double waterDensity = 0;
             switch (glikolis)
             {
                 case FluidType.CleanWater:
                     return volRatio;
                 case FluidType.WaterEthylene:
-                    triu = 1113.2;
+                    glycolDensity = 1113.2;
                     break;
                 case FluidType.WaterPropylene:
-                    triu = 1036.0;
+                    glycolDensity = 1036.0;
                     break;
                 case FluidType.WaterHycool:
-                    triu = 1248;
+                    glycolDensity = 1248;
                     break;
             }
-            kitas = GetFluidDensity(20, FluidType.CleanWater, 0, waterPressure);
-            return (triu * volRatio) / (kitas + (0.01 * volRatio * (triu - kitas)));
+            waterDensity = GetFluidDensity(20, FluidType.CleanWater, 0, waterPressure);
+            return (glycolDensity * volRatio) / (waterDensity + (0.01 * volRatio * (glycolDensity - waterDensity)));
         }
         internal static double VolRatioFromMass(double t, FluidType glikolis, double massRatio, int waterPressure = 250000)
         {
-            double triu = 1000;
-            double kitas = 0;
+            double glycolDensity = 1000;
+            double waterDensity = 0;
             switch (glikolis)
             {
                 case FluidType.CleanWater:
                     return massRatio;
                 case FluidType.WaterEthylene:
-                    triu = 1113.2;
+                    glycolDensity = 1113.2;
                     break;
                 case FluidType.WaterPropylene:
-                    triu = 1036.0;
+                    glycolDensity = 1036.0;
                     break;
                 case FluidType.WaterHycool:
-                    triu = 1248;
+                    glycolDensity = 1248;
                     break;
             }
-            kitas = GetFluidDensity(20, FluidType.CleanWater, 0, waterPressure);
-            return (kitas * massRatio) / (triu - 0.01 * massRatio * (triu - kitas));
+            waterDensity = GetFluidDensity(20, FluidType.CleanWater, 0, waterPressure);
+            return (waterDensity * massRatio) / (glycolDensity - 0.01 * massRatio * (glycolDensity - waterDensity));
         }
 
         internal static double FrictionFactor(double insideDiameter, double reynoldsNo, double roughness)
@@ -853,23 +853,23 @@ namespace CalcCoil
             temperature = Math.Max(temperature, freezingTemp + 0.001);
             temperature = Math.Min(temperature, 99.99);
             double tk = temperature + 273.15;
-            string Isorinis;
+            string fluidName;
             switch (glikolis)
             {
                 case FluidType.CleanWater:
                     return CoolProp.PropsSI("C", "T", tk, "P", waterPressure, "Water");
                 case FluidType.WaterEthylene:
-                    Isorinis = "MEG-" + mf + "%";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("C", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "MEG-" + mf + "%";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("C", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 case FluidType.WaterPropylene:
-                    Isorinis = "MPG-" + mf + "%";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("C", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "MPG-" + mf + "%";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("C", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 case FluidType.WaterHycool:
-                    Isorinis = "HY30";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("C", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "HY30";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("C", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 default: return 123;
             }
         }
@@ -880,23 +880,23 @@ namespace CalcCoil
             temperature = Math.Max(temperature, freezingTemp + 0.001);
             temperature = Math.Min(temperature, 99.99);
             double tk = temperature + 273.15;
-            string Isorinis;
+            string fluidName;
             switch (glikolis)
             {
                 case FluidType.CleanWater:
                     return CoolProp.PropsSI("D", "T", tk, "P", waterPressure, "Water");
                 case FluidType.WaterEthylene:
-                    Isorinis = "MEG-" + mf + "%";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("D", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "MEG-" + mf + "%";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("D", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 case FluidType.WaterPropylene:
-                    Isorinis = "MPG-" + mf + "%";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("D", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "MPG-" + mf + "%";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("D", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 case FluidType.WaterHycool:
-                    Isorinis = "HY30";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("D", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "HY30";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("D", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 default: return 123;
             }
         }
@@ -926,26 +926,26 @@ namespace CalcCoil
             temperature = Math.Min(temperature, 99.99);
             double tk = temperature + 273.15;
             double V1 = 0;
-            string Isorinis = "";
+            string fluidName = "";
             switch (glikolis)
             {
                 case FluidType.CleanWater:
                     V1 = CoolProp.PropsSI("V", "T", tk, "P", waterPressure, "Water");
                     break;
                 case FluidType.WaterEthylene:
-                    Isorinis = "MEG-" + mf + "%";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    V1 = CoolProp.PropsSI("V", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "MEG-" + mf + "%";
+                    fluidName = fluidName.Replace(',', '.');
+                    V1 = CoolProp.PropsSI("V", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                     break;
                 case FluidType.WaterPropylene:
-                    Isorinis = "MPG-" + mf + "%";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    V1 = CoolProp.PropsSI("V", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "MPG-" + mf + "%";
+                    fluidName = fluidName.Replace(',', '.');
+                    V1 = CoolProp.PropsSI("V", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                     break;
                 case FluidType.WaterHycool:
-                    Isorinis = "HY30";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    V1 = CoolProp.PropsSI("V", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "HY30";
+                    fluidName = fluidName.Replace(',', '.');
+                    V1 = CoolProp.PropsSI("V", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                     break;
                 default: return 123;
             }
@@ -972,24 +972,24 @@ namespace CalcCoil
             temperature = Math.Max(temperature, freezingTemp + 0.001);
             temperature = Math.Min(temperature, 99.99);
             double tk = 273.15 + temperature;
-            string Isorinis = "";
+            string fluidName = "";
 
             switch (glikolis)
             {
                 case FluidType.CleanWater:
                     return CoolProp.PropsSI("L", "T", tk, "P", waterPressure, "Water");
                 case FluidType.WaterEthylene:
-                    Isorinis = "MEG-" + mf + "%";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("L", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "MEG-" + mf + "%";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("L", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 case FluidType.WaterPropylene:
-                    Isorinis = "MPG-" + mf + "%";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("L", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "MPG-" + mf + "%";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("L", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 case FluidType.WaterHycool:
-                    Isorinis = "HY30";
-                    Isorinis = Isorinis.Replace(',', '.');
-                    return CoolProp.PropsSI("L", "T", tk, "P", waterPressure, "INCOMP::" + Isorinis);
+                    fluidName = "HY30";
+                    fluidName = fluidName.Replace(',', '.');
+                    return CoolProp.PropsSI("L", "T", tk, "P", waterPressure, "INCOMP::" + fluidName);
                 default: return 123;
             }
 

@@ -226,7 +226,7 @@ namespace CalcCoil
                 new[] {-0.015671828, 0.16983017, 35.15384615} //MVI 3202
             };
 
-            double PumpMaxQ;
+            double PumpMaxH;
 
             var coils_rezisistance_in_mH2O = SecCircuitPD / 9.80665;
 
@@ -237,11 +237,11 @@ namespace CalcCoil
             {
                 PumpName = PumpNames[j];
 
-                PumpMaxQ = coefs[j][0] * Math.Pow(LiquidVolFlowRateCubMeters, 2) +
+                PumpMaxH = coefs[j][0] * Math.Pow(LiquidVolFlowRateCubMeters, 2) +
                            coefs[j][1] * LiquidVolFlowRateCubMeters + coefs[j][2];
-                if (!(PumpMaxQ > coils_rezisistance_in_mH2O)) continue;
+                if (!(PumpMaxH > coils_rezisistance_in_mH2O)) continue;
                 PumpCodeName = PumpName;
-                PumpMaxPressure = PumpMaxQ * 9.80665;
+                PumpMaxPressure = PumpMaxH * 9.80665;
                 SafetyOnPressure = PumpMaxPressure - SecCircuitPD;
                 return;
             } while (++j < PumpNames.Length);

@@ -38,10 +38,10 @@ namespace CalcCoil.Dimensions
         internal double[] distributorLength = new double[6];                 //distributoriaus ilgis
         private double[] distributorExternalDiam = new double[6];            //distributoriaus isorinis skersmuo
         private double[] volFlowInletHeader = new double[6];                 //volume flow through the inlet header, m3/s
-        private double[] calculatedInletHeaderMaxVelocity = new double[6];   //kondensatoriaus kolektoriaus max galimas tekejimo greitis, m/s
+        private double[] calculatedInletHeaderMaxSize = new double[6];       //kolektoriaus skersmuo pagal max galima tekejimo greiti, m
         internal double[] inletHeaderReynoldsNumber = new double[6];         //incoming header Reynolds number
         private double[] volFlowOutletHeader = new double[6];                //volume flow through the outlet header, m3/s
-        private double[] calculatedOutletHeaderMaxVelocity = new double[6];  //evaporatoriaus kolektoriaus max galimas tekejimo greitis, m/s
+        private double[] calculatedOutletHeaderMaxSize = new double[6];      //kolektoriaus skersmuo pagal max galima tekejimo greiti, m
         internal double[] calculatedOutletHeaderInsdiameter = new double[6]; //evaporatoriaus kolektoriaus vidinis skersmuo
         internal double[] actualOutletHeaderVelocity = new double[6];        //aktualus freono tekejimo greitis kolektoriuje
         internal double[] outletHeaderReynoldsNumber = new double[6];        //outlet header Reynolds number
@@ -168,16 +168,16 @@ namespace CalcCoil.Dimensions
                 for (int i = 0; i < koilas.UsageDataFreon._stepsCount; i++)
                 {
                     volFlowInletHeader[i] = koilas.UsageDataFreon.FreonoPaskirstymas[i] * koilas.UsageDataFreon.RefrCycle.Point23.Volume;
-                    calculatedInletHeaderMaxVelocity[i] = CommonCoilCalculation.maxHeaderSize(volFlowInletHeader[i], 2.7);
-                    calculatedInletHeaderInsdiameter[i] = CommonCoilCalculation.headerInDiameter(calculatedInletHeaderMaxVelocity[i]);
+                    calculatedInletHeaderMaxSize[i] = CommonCoilCalculation.maxHeaderSize(volFlowInletHeader[i], 2.7);
+                    calculatedInletHeaderInsdiameter[i] = CommonCoilCalculation.headerInDiameter(calculatedInletHeaderMaxSize[i]);
                     actualInletHeaderVelocity[i] = CommonCoilCalculation.actualHeaderVelocity(volFlowInletHeader[i], calculatedInletHeaderInsdiameter[i]);
                     inletHeaderReynoldsNumber[i] = CommonCoilCalculation.GetReynoldsNumber(calculatedInletHeaderInsdiameter[i], actualInletHeaderVelocity[i],
                         koilas.UsageDataFreon.RefrCycle.Point23.Density, koilas.UsageDataFreon.RefrCycle.Point23.DynamicViscosity);
                     inletHeaderSize[i] = CommonCoilCalculation.headerOutDiameter(calculatedInletHeaderInsdiameter[i]);
                     inletConnectionSize[i] = CommonCoilCalculation.ConnectSizeCalculated(inletHeaderSize[i]);
                     volFlowOutletHeader[i] = koilas.UsageDataFreon.FreonoPaskirstymas[i] * koilas.UsageDataFreon.RefrCycle.Point4.Volume;
-                    calculatedOutletHeaderMaxVelocity[i] = CommonCoilCalculation.maxHeaderSize(volFlowOutletHeader[i], 1.1);
-                    calculatedOutletHeaderInsdiameter[i] = CommonCoilCalculation.headerInDiameter(calculatedOutletHeaderMaxVelocity[i]);
+                    calculatedOutletHeaderMaxSize[i] = CommonCoilCalculation.maxHeaderSize(volFlowOutletHeader[i], 1.1);
+                    calculatedOutletHeaderInsdiameter[i] = CommonCoilCalculation.headerInDiameter(calculatedOutletHeaderMaxSize[i]);
                     actualOutletHeaderVelocity[i] = CommonCoilCalculation.actualHeaderVelocity(volFlowOutletHeader[i], calculatedOutletHeaderInsdiameter[i]);
                     outletHeaderReynoldsNumber[i] = CommonCoilCalculation.GetReynoldsNumber(calculatedOutletHeaderInsdiameter[i], actualOutletHeaderVelocity[i],
                         koilas.UsageDataFreon.RefrCycle.Point4.Density, koilas.UsageDataFreon.RefrCycle.Point4.DynamicViscosity);
@@ -208,17 +208,17 @@ namespace CalcCoil.Dimensions
         private void HeaderDidinamMazinam(FreonCoil koilas, int stepas, int operacija)
         {
             var connectSizeList = new double[] { 0.5, 0.625, 0.75, 0.875, 1.125 };
-            int idk = Array.IndexOf(connectSizeList, inletConnectionSize[stepas]);
+            int sizeIndex = Array.IndexOf(connectSizeList, inletConnectionSize[stepas]);
 
             if (operacija == 0)
             {
-                if (idk < connectSizeList.Length - 1) inletConnectionSize[stepas] = connectSizeList[idk + 1];
+                if (sizeIndex < connectSizeList.Length - 1) inletConnectionSize[stepas] = connectSizeList[sizeIndex + 1];
             }
             else
             {
                 if (operacija == -1)
                 {
-                    if (idk > 1) inletConnectionSize[stepas] = connectSizeList[idk - 1];
+                    if (sizeIndex > 1) inletConnectionSize[stepas] = connectSizeList[sizeIndex - 1];
                 }
             }
             distribInDiameter[stepas] = CommonCoilCalculation.distribTubeDiameter(koilas.UsageDataFreon.circuitsPerSteps[stepas], inletConnectionSize[stepas]);
@@ -232,7 +232,7 @@ namespace CalcCoil.Dimensions
                 distributorLength[stepas] = (0.5 * distributorDiam[stepas] + 4) / Math.Tan(35 * 0.017453292519943295);
                 distributorExternalDiam[stepas] = GetDistributorExternalDiam(stepas);
             }
-            else if (Array.IndexOf(connectSizeList, inletConnectionSize[stepas]) != idk)
+            else if (Array.IndexOf(connectSizeList, inletConnectionSize[stepas]) != sizeIndex)
             {
                 HeaderDidinamMazinam(koilas, stepas, operacija);
             }
@@ -243,7 +243,7 @@ namespace CalcCoil.Dimensions
             for (int i = koilas.UsageDataFreon._stepsCount; i < 6; i++)
             {
                 volFlowInletHeader[i] = 0;
-                calculatedInletHeaderMaxVelocity[i] = 0;
+                calculatedInletHeaderMaxSize[i] = 0;
                 calculatedInletHeaderInsdiameter[i] = 0;
                 actualInletHeaderVelocity[i] = 0;
                 inletHeaderReynoldsNumber[i] = 0;
@@ -260,8 +260,8 @@ namespace CalcCoil.Dimensions
                 for (int i = 0; i < koilas.UsageDataFreon._stepsCount; i++)
                 {
                     volFlowInletHeader[i] = koilas.UsageDataFreon.FreonoPaskirstymas[i] * koilas.UsageDataFreon.RefrCycle.Point5.Volume;
-                    calculatedInletHeaderMaxVelocity[i] = CommonCoilCalculation.maxHeaderSize(volFlowInletHeader[i], 5);
-                    calculatedInletHeaderInsdiameter[i] =  CommonCoilCalculation.distribInDiameter(calculatedInletHeaderMaxVelocity[i]);
+                    calculatedInletHeaderMaxSize[i] = CommonCoilCalculation.maxHeaderSize(volFlowInletHeader[i], 5);
+                    calculatedInletHeaderInsdiameter[i] =  CommonCoilCalculation.distribInDiameter(calculatedInletHeaderMaxSize[i]);
                     actualInletHeaderVelocity[i] = CommonCoilCalculation.actualHeaderVelocity(volFlowInletHeader[i], calculatedInletHeaderInsdiameter[i]);
                     inletHeaderReynoldsNumber[i] = CommonCoilCalculation.GetReynoldsNumber(calculatedInletHeaderInsdiameter[i], actualInletHeaderVelocity[i],
                         koilas.UsageDataFreon.RefrCycle.Point5.Density, koilas.UsageDataFreon.RefrCycle.Point5.DynamicViscosity);
@@ -308,7 +308,7 @@ namespace CalcCoil.Dimensions
             for (int i = koilas.UsageDataFreon._stepsCount; i < 6; i++)
             {
                 volFlowOutletHeader[i] = 0;
-                calculatedOutletHeaderMaxVelocity[i] = 0;
+                calculatedOutletHeaderMaxSize[i] = 0;
                 calculatedOutletHeaderInsdiameter[i] = 0;
                 actualOutletHeaderVelocity[i] = 0;
                 outletHeaderReynoldsNumber[i] = 0;
@@ -321,8 +321,8 @@ namespace CalcCoil.Dimensions
                 for (int i = 0; i < koilas.UsageDataFreon._stepsCount; i++)
                 {
                     volFlowOutletHeader[i] = koilas.UsageDataFreon.FreonoPaskirstymas[i] * koilas.UsageDataFreon.RefrCycle.Point61.Volume;
-                    calculatedOutletHeaderMaxVelocity[i] = CommonCoilCalculation.maxHeaderSize(volFlowOutletHeader[i], 15);
-                    calculatedOutletHeaderInsdiameter[i] = CommonCoilCalculation.headerInDiameter(calculatedOutletHeaderMaxVelocity[i]);
+                    calculatedOutletHeaderMaxSize[i] = CommonCoilCalculation.maxHeaderSize(volFlowOutletHeader[i], 15);
+                    calculatedOutletHeaderInsdiameter[i] = CommonCoilCalculation.headerInDiameter(calculatedOutletHeaderMaxSize[i]);
                     actualOutletHeaderVelocity[i] = CommonCoilCalculation.actualHeaderVelocity(volFlowOutletHeader[i], calculatedOutletHeaderInsdiameter[i]);
                     outletHeaderReynoldsNumber[i] = CommonCoilCalculation.GetReynoldsNumber(calculatedOutletHeaderInsdiameter[i], actualOutletHeaderVelocity[i],
                         koilas.UsageDataFreon.RefrCycle.Point61.Density, koilas.UsageDataFreon.RefrCycle.Point61.DynamicViscosity);

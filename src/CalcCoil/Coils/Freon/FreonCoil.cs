@@ -543,7 +543,7 @@ namespace CalcCoil.Coils.Freon
 
 		internal string nomenclatureEvap(CommonCoilCalculation.KoiloRezimas kr)
 		{
-			object[,] inletTolerances = {{0.5, "½"}, {0.625, "⅝"}, {0.75, "¾"}, {0.875, "⅞"}, {1.125, "1⅛"}};
+			object[,] inletSizeLabels = {{0.5, "½"}, {0.625, "⅝"}, {0.75, "¾"}, {0.875, "⅞"}, {1.125, "1⅛"}};
 			var nomenclature = new StringBuilder();
 			nomenclature.Append(kr);
 			nomenclature.Append("-");
@@ -666,9 +666,9 @@ namespace CalcCoil.Coils.Freon
 				nomenclature.Append("×");
 				for (int j = 0; j < 5; j++)
 				{
-					if ((double) inletTolerances[j, 0] == skirtingiInletai[i])
+					if ((double) inletSizeLabels[j, 0] == skirtingiInletai[i])
 					{
-						collFed = (string) inletTolerances[j, 1];
+						collFed = (string) inletSizeLabels[j, 1];
 						break;
 					}
 				}
@@ -844,8 +844,8 @@ namespace CalcCoil.Coils.Freon
 			var tubesLengthInside = Math.Ceiling((25 + FreonCoilDimensions.FinnedLength + 10 + 26)*1.015)*0.001*tubesQuantPCoil;
 			var inletHeaderLength = UsageDataFreon.CircuitsNumber*55*0.001;
 
-			var outletHeaderLength = tubesQuantPCoil - UsageDataFreon.CircuitsNumber;
-			var mechanicalSteelTubesActualLength = tubesQuantPCoil*2;
+			var bendsNumber = tubesQuantPCoil - UsageDataFreon.CircuitsNumber;
+			var connectionsNumber = tubesQuantPCoil*2;
 
 			var casingArea = 0D;
 			if (FreonCoilDimensions.CoilType == CoilType.H2OM1CDE || FreonCoilDimensions.CoilType == CoilType.H2OM1CWT)
@@ -936,8 +936,8 @@ namespace CalcCoil.Coils.Freon
 			                       (Math.Pow(CommonCoilCalculation.GetOutsideCopperTubeDiameter(FreonCoilDimensions.GeometryType), 2) -
 			                        Math.Pow(CommonCoilCalculation.GetInsideCopperTubeDiameter(FreonCoilDimensions.GeometryType), 2));
 			var inletTubesMass = 8960*inletHeaderLength*tubeCrossSection;
-			var bendsMass = outletHeaderLength*0.00985;
-			var tubesLengthOutside = mechanicalSteelTubesActualLength*0.001;
+			var bendsMass = bendsNumber*0.00985;
+			var tubesLengthOutside = connectionsNumber*0.001;
 			var mechanicalSteelCasingMass = casingArea*0.001*1.5*8030;
 			var aluminiumFoilTubeInserAreaMass = casingHumidifierArea*10.5;
 
@@ -980,7 +980,7 @@ namespace CalcCoil.Coils.Freon
 			var feedersPrice = feedersPurchaseMass*1.5;
 			var collectorsPrice = collectorsPurchaseMass*7.75;
 			var inletTubesPrice = inletTubesPurchaseMass*7.75;
-			var bendsPrice = outletHeaderLength*0.2;
+			var bendsPrice = bendsNumber*0.2;
 			var tubePartPrice = 0D;
 			switch (FreonCoilDimensions.GeometryType)
 			{
@@ -991,7 +991,7 @@ namespace CalcCoil.Coils.Freon
 					tubePartPrice = 0.0898;
 					break;
 			}
-			var tubesOutsidePrice = mechanicalSteelTubesActualLength*tubePartPrice;
+			var tubesOutsidePrice = connectionsNumber*tubePartPrice;
 			var mechanicalSteelCasingPrice = mechanicalSteelCasingPurchaseMass*2.49;
 			var humidifierPrice = casingHumidifierArea*42;
 
@@ -1001,7 +1001,7 @@ namespace CalcCoil.Coils.Freon
 			var distributors = 195 + 3*tubesQuantPCoil + 5*tubesLengthInside;
 			var controlSystem = 1264*UsageDataFreon._stepsCount + 12*UsageDataFreon.CircuitsNumber;
 			var time = 388*UsageDataFreon._stepsCount + 50*UsageDataFreon.CircuitsNumber;
-			var forming = 82*outletHeaderLength;
+			var forming = 82*bendsNumber;
 			var cappingTime = 0D;
 			if (FreonCoilDimensions.CoilType == CoilType.H2OM1CDE || FreonCoilDimensions.CoilType == CoilType.H2OM1CWT)
 			{
@@ -1097,7 +1097,7 @@ namespace CalcCoil.Coils.Freon
 				_internalVolume[step] = 0.7853981633974483*Math.Pow(FreonCoilDimensions._tubesInnerDiameter, 2) *
 					tubesQuantPCoil * UsageDataFreon.circuitsPerSteps[step]/UsageDataFreon.CircuitsNumber*
 					(0.001*FreonCoilDimensions.FinnedLength + 0.055 + 0.025) +
-					1.5707963267948966*FreonCoilDimensions._tubesInnerDiameter*outletHeaderLength *
+					1.5707963267948966*FreonCoilDimensions._tubesInnerDiameter*bendsNumber *
 					UsageDataFreon.circuitsPerSteps[step]/UsageDataFreon.CircuitsNumber*
 					(0.7853981633974483*Math.Pow(FreonCoilDimensions._tubesInnerDiameter,2)) +
 					(FreonCoilDimensions.FinnedHeight + FreonCoilDimensions.ConnectionLength)*0.001*Math.PI*0.25*
@@ -1162,8 +1162,8 @@ namespace CalcCoil.Coils.Freon
 			var tubesLengthInside = Math.Ceiling((25 + FreonCoilDimensions.FinnedLength + 10 + 26) * 1.015) * 0.001 * tubesQuantPCoil;
 			var inletHeaderLength = UsageDataFreon.CircuitsNumber * 2 * 55 * 0.001;
 
-			var outletHeaderLength = tubesQuantPCoil - UsageDataFreon.CircuitsNumber;
-			var mechanicalSteelTubesActualLength = tubesQuantPCoil * 2;
+			var bendsNumber = tubesQuantPCoil - UsageDataFreon.CircuitsNumber;
+			var connectionsNumber = tubesQuantPCoil * 2;
 
 			var casingArea = 0D;
 			if (FreonCoilDimensions.CoilType == CoilType.H2OM1CDE || FreonCoilDimensions.CoilType == CoilType.H2OM1CWT)
@@ -1188,7 +1188,7 @@ namespace CalcCoil.Coils.Freon
 										   (FreonCoilDimensions.CasingDepthTotal + 2 * FreonCoilDimensions.TopBottomFlange));
 
 			//Kaina
-			double[,] distributor = {
+			double[,] collector = {
 			    {0.022, 0.59, 0.152, 2.24},
 			    {0.028, 1.116, 0.202, 2.54},
 			    {0.035, 1.411, 0.263, 3.47},
@@ -1204,17 +1204,17 @@ namespace CalcCoil.Coils.Freon
 			{
 				for (int j = 0; j < 8; j++)
 				{
-					if (distributor[j, 0] == FreonCoilDimensions.inletHeaderSize[i])
+					if (collector[j, 0] == FreonCoilDimensions.inletHeaderSize[i])
 					{
-						collectorMassPerMeter += distributor[j, 1];
+						collectorMassPerMeter += collector[j, 1];
 						break;
 					}
 				}
 				for (int j = 0; j < 8; j++)
 				{
-					if (distributor[j, 0] == FreonCoilDimensions.outletHeaderSize[i])
+					if (collector[j, 0] == FreonCoilDimensions.outletHeaderSize[i])
 					{
-						collectorMassPerMeter += distributor[j, 1];
+						collectorMassPerMeter += collector[j, 1];
 						break;
 					}
 				}
@@ -1225,8 +1225,8 @@ namespace CalcCoil.Coils.Freon
 			                       (Math.Pow(CommonCoilCalculation.GetOutsideCopperTubeDiameter(FreonCoilDimensions.GeometryType), 2) -
 			                        Math.Pow(CommonCoilCalculation.GetInsideCopperTubeDiameter(FreonCoilDimensions.GeometryType), 2));
 			var inletTubesMass = 8960*inletHeaderLength*tubeCrossSection;
-			var bendsMass = outletHeaderLength*0.00985;
-			var tubesLengthOutside = mechanicalSteelTubesActualLength*0.001;
+			var bendsMass = bendsNumber*0.00985;
+			var tubesLengthOutside = connectionsNumber*0.001;
 			var mechanicalSteelCasingMass = casingArea * 0.001 * 1.5 * 8030;
 			var aluminiumFoilTubeInserAreaMass = casingHumidifierArea * 10.5;
 
@@ -1255,7 +1255,7 @@ namespace CalcCoil.Coils.Freon
 			var casingPrice = mechanicalSteelCasingTubeMass*0.7;
 			var collectorsPrice = collectorsPurchaseMass*7.75;
 			var inletTubesPrice = inletTubesPurchaseMass*7.75;
-			var bendsPrice = outletHeaderLength*0.2;
+			var bendsPrice = bendsNumber*0.2;
 			var tubePartPrice = 0D;
 			switch (FreonCoilDimensions.GeometryType)
 			{
@@ -1266,7 +1266,7 @@ namespace CalcCoil.Coils.Freon
 					tubePartPrice = 0.0898;
 					break;
 			}
-			var tubesOutsidePrice = mechanicalSteelTubesActualLength*tubePartPrice;
+			var tubesOutsidePrice = connectionsNumber*tubePartPrice;
 			var mechanicalSteelCasingPrice = mechanicalSteelCasingPurchaseMass*2.49;
 			var humidifierPrice = casingHumidifierArea*42;
 
@@ -1276,7 +1276,7 @@ namespace CalcCoil.Coils.Freon
 			var distributors = 195 + 3 * tubesQuantPCoil + 5 * tubesLengthInside;
 			var controlSystem = 1264 * UsageDataFreon._stepsCount + 12 * UsageDataFreon.CircuitsNumber;
 			var time = 388 * UsageDataFreon._stepsCount + 50 * UsageDataFreon.CircuitsNumber;
-			var forming = 82 * outletHeaderLength;
+			var forming = 82 * bendsNumber;
 			var cappingTime = 0D;
 			if (FreonCoilDimensions.CoilType == CoilType.H2OM1CDE || FreonCoilDimensions.CoilType == CoilType.H2OM1CWT)
 			{
@@ -1329,7 +1329,7 @@ namespace CalcCoil.Coils.Freon
 				_internalVolume[step] = 0.7853981633974483*Math.Pow(FreonCoilDimensions._tubesInnerDiameter, 2) *
 					tubesQuantPCoil * UsageDataFreon.circuitsPerSteps[step] / UsageDataFreon.CircuitsNumber*
 					(0.001*FreonCoilDimensions.FinnedLength + 0.055 + 0.025) +
-					1.5707963267948966 * FreonCoilDimensions._tubesInnerDiameter * outletHeaderLength*
+					1.5707963267948966 * FreonCoilDimensions._tubesInnerDiameter * bendsNumber*
 					UsageDataFreon.circuitsPerSteps[step] / UsageDataFreon.CircuitsNumber*
 					(0.7853981633974483*Math.Pow(FreonCoilDimensions._tubesInnerDiameter, 2)) +
 					(FreonCoilDimensions.FinnedHeight + FreonCoilDimensions.ConnectionLength)*Math.PI*0.25*0.001*
@@ -1375,16 +1375,16 @@ namespace CalcCoil.Coils.Freon
 			} //Be kaiso jie visada 3/16
 			pdCapcDist(false);
 			string[] distributorDesignation = {"", "", "", "", "", ""};
-			object[,] inletTolerances = {{0.5, "12"}, {0.625, "58"}, {0.75, "34"}, {0.875, "78"}, {1.125, "118"}};
+			object[,] inletSizeLabels = {{0.5, "12"}, {0.625, "58"}, {0.75, "34"}, {0.875, "78"}, {1.125, "118"}};
 
 			for (int step = 0; step < UsageDataFreon._stepsCount; step++)
 			{
 				distributorDesignation[step] = "D";
 				for (int j = 0; j < 5; j++)
 				{
-					if ((double) inletTolerances[j, 0] == FreonCoilDimensions.inletConnectionSize[step])
+					if ((double) inletSizeLabels[j, 0] == FreonCoilDimensions.inletConnectionSize[step])
 					{
-						distributorDesignation[step] += (string) inletTolerances[j, 1];
+						distributorDesignation[step] += (string) inletSizeLabels[j, 1];
 						break;
 					}
 				}
