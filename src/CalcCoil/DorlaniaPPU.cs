@@ -353,14 +353,14 @@ namespace CalcCoil
         private void SetErrorMessage(int errorCode)
         {
             var resourceName = "CalcCoil.errorlist.xml";
-            string txtw;
+            string xmlText;
 
             var assembly = Assembly.GetExecutingAssembly();
             using (Stream stream = assembly.GetManifestResourceStream(resourceName))
-            using (StreamReader reader = new StreamReader(stream)) txtw = reader.ReadToEnd();
+            using (StreamReader reader = new StreamReader(stream)) xmlText = reader.ReadToEnd();
 
             XmlDocument xDoc = new XmlDocument();
-            xDoc.LoadXml(txtw);
+            xDoc.LoadXml(xmlText);
 
             ErrorMessage = xDoc["root"]["code" + _errorCode]["message"].InnerText;
         }

@@ -253,14 +253,14 @@ namespace CalcCoil
         {
 
             var resourceName = "CalcCoil.errorlist.xml";
-            string txtw;
+            string xmlText;
 
             var assembly = Assembly.GetExecutingAssembly();
             using (Stream stream = assembly.GetManifestResourceStream(resourceName))
-            using (StreamReader reader = new StreamReader(stream)) txtw = reader.ReadToEnd();
+            using (StreamReader reader = new StreamReader(stream)) xmlText = reader.ReadToEnd();
 
             XmlDocument xDoc = new XmlDocument();
-            xDoc.LoadXml(txtw);
+            xDoc.LoadXml(xmlText);
 
             ErrorMessage = xDoc["root"]["code" + _errorCode]["message"].InnerText;
 

@@ -202,9 +202,9 @@ namespace CalcCoil.Coils.Freon
 
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(path))
             {
-                using (StreamReader sRreader = new StreamReader(stream, Encoding.UTF8))
+                using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
                 {
-                    foreach (var row in Regex.Split(sRreader.ReadToEnd(), "\r\n|\r|\n"))
+                    foreach (var row in Regex.Split(reader.ReadToEnd(), "\r\n|\r|\n"))
                     {
                         string[] cells = row.Split('\t');
                         if (cells.Length > 1 && cells[1] == nameString)

@@ -24,11 +24,11 @@ namespace CalcCoil.Coils.Freon
                 return;
 
             bool tooLowEvaporatorCapacity, tooLowCondenserCapacity;
-            bool reculculate;
+            bool recalculate;
 
             do
             {
-                reculculate = false;
+                recalculate = false;
 
                 EvapCalcCondRecalc();
 
@@ -47,10 +47,10 @@ namespace CalcCoil.Coils.Freon
                 if (tooLowEvaporatorCapacity || tooLowCondenserCapacity)
                 {
                     this.Evaporator.UsageData.setMinReserves(Math.Min(saveEvaporatorCalculatedReserve, 0) + 0.5, 0);
-                    reculculate = true;
+                    recalculate = true;
                 }
             }
-            while (reculculate && this.Evaporator.UsageData.RowsNumber < 12);
+            while (recalculate && this.Evaporator.UsageData.RowsNumber < 12);
         }
 
         private void CheckCapacity(out bool tooLowCondenserCapacity, out bool tooLowEvaporatorCapacity)

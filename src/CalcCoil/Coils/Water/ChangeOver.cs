@@ -26,11 +26,11 @@ namespace CalcCoil.Coils.Water
             bool coolerHasPressureDrop = WaterCooler.UsageData.PreferredHydraulicPressureDrop > 0;
             bool tooHighHeaterPressureDrop = false;
             bool tooHighCoolerPressureDrop = false;
-            bool needToReapeat = false;
+            bool needToRepeat = false;
             bool doAutoConnectionSize = WaterHeater.WaterCoilDimensions.ConnectionSize == 0;
             do
             {
-                needToReapeat = false;
+                needToRepeat = false;
                 CoolerCalcHeaterRecalc();
                 if (WaterCooler.ErrorInfo.ErrorCode != 0) return;
                 var coolerCapacity = WaterCooler.UsageData.CalculatedReserveCapacity;
@@ -54,10 +54,10 @@ namespace CalcCoil.Coils.Water
                         WaterCooler.WaterCoilDimensions.setConnectionSize(0);
                     }
                     WaterCooler.UsageData.setMinReserves(Math.Max(coolerCapacity, 0) + 0.5, 0);
-                    needToReapeat = true;
+                    needToRepeat = true;
                 }
 
-            } while (needToReapeat && WaterCooler.UsageData.RowsNumber < 12);
+            } while (needToRepeat && WaterCooler.UsageData.RowsNumber < 12);
         }
 
         private void CheckCapacityAndPressureDrop(out bool tooLowHeaterCapacity, out bool tooLowCoolerCapacity, bool needToCheckPressureDrop, ref bool tooHighHeaterPressureDrop, ref bool tooHighCoolerPressureDrop)
