@@ -408,23 +408,23 @@ namespace CalcCoil.Coils.Freon
             double r1 = FreonCoilDimensions._tubesOuterDiameterAnd2Foil / 2;
             double xc1 = 0.5 * Math.Sqrt(x1 * x1 + 0.0006749604);
             double muKintamasis = Math.Sqrt(2 * HoCoef / (205 * FreonCoilDimensions.FinThickeness));
-            double tmpD = 0;
+            double radiusRatio = 0;
 
             if (rowsNumber == 1)
             {
-                tmpD = 1.28 * x1 / r1 * Math.Sqrt(xc1 / x1 - 0.2);
+                radiusRatio = 1.28 * x1 / r1 * Math.Sqrt(xc1 / x1 - 0.2);
             }
             else
             {
-                tmpD = 1.27 * x1 / r1 * Math.Sqrt(xc1 / x1 - 0.3);
+                radiusRatio = 1.27 * x1 / r1 * Math.Sqrt(xc1 / x1 - 0.3);
             }
 
-            double phi = (tmpD - 1) * (1 + 0.35 * Math.Log(tmpD));
-            double jzargos = Math.Tanh(muKintamasis * phi * r1) / (muKintamasis * phi * r1);
+            double phi = (radiusRatio - 1) * (1 + 0.35 * Math.Log(radiusRatio));
+            double finEfficiency = Math.Tanh(muKintamasis * phi * r1) / (muKintamasis * phi * r1);
             double AoAreaCalc = FreonCoilDimensions._oneRowFinSurfaceArea * FreonCoilDimensions.FinsNumberPerCoil * rowsNumber;
             double Aotubes = FreonCoilDimensions._oneRowKakliukuArea * rowsNumber;
             double AoCalc = FreonCoilDimensions._oneRowExternalSurfaceArea * rowsNumber;
-            double etao = (jzargos * AoAreaCalc + Aotubes) / AoCalc;
+            double etao = (finEfficiency * AoAreaCalc + Aotubes) / AoCalc;
             double arr1 = (1 - etao) / etao;
 
             double K_Ti_Os_T_Sk = 1 / (1 / UsageDataFreon.HiL / FreonCoilDimensions._intExtAreaRatio + 1 / HoCoef + 1 / HoCoef * arr1);
