@@ -138,7 +138,8 @@ namespace CalcCoil
             }
             catch(Exception)
             {
-                
+                sb.Append("?").Append(";");
+                sb.Append("?").Append(";");
             }
             
             sb.Append(0.001 * wc.UsageDataWater.CoilCapacity * 860.42065).Append(";");
@@ -222,7 +223,8 @@ namespace CalcCoil
             }
             catch (Exception)
             {
-
+                sb.Append("?").Append(";");
+                sb.Append("?").Append(";");
             }
 
             sb.Append(0.001 * wh.UsageDataWater.CoilCapacity * 860.42065).Append(";");
@@ -286,7 +288,8 @@ namespace CalcCoil
             }
             catch (Exception)
             {
-
+                sb2.Append("?").Append(";");
+                sb2.Append("?").Append(";");
             }
 
             sb2.Append(0.001 * wc.UsageDataWater.CoilCapacity * 860.42065).Append(";");
@@ -376,7 +379,8 @@ namespace CalcCoil
             }
             catch (Exception)
             {
-
+                sb.Append("?").Append(";");
+                sb.Append("?").Append(";");
             }
 
             sb.Append(0.001 * wh.UsageDataWater.CoilCapacity * 860.42065).Append(";");
@@ -442,7 +446,8 @@ namespace CalcCoil
             }
             catch (Exception)
             {
-
+                sb2.Append("?").Append(";");
+                sb2.Append("?").Append(";");
             }
 
             sb2.Append(0.001 * wc.UsageDataWater.CoilCapacity * 860.42065).Append(";");
@@ -529,7 +534,8 @@ namespace CalcCoil
             }
             catch (Exception)
             {
-
+                sb.Append("?").Append(";");
+                sb.Append("?").Append(";");
             }
 
             sb.Append(0.001 * wc.UsageDataWater.CoilCapacity * 860.42065).Append(";");

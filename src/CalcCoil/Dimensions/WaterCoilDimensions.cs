@@ -62,8 +62,8 @@ namespace CalcCoil.Dimensions
             }
             else
             {
-                connectionSizeAuto = false;
                 ConnectionSize = connectionSize;
+                connectionSizeAuto = ConnectionSize == 0;
             }
         }
 

@@ -120,6 +120,7 @@ namespace CalcCoil.Coils.Water
             int err = 0;
             WaterCoilDimensions.geometryCalc(UsageDataWater.FreezingSensor, UsageDataWater.RowsNumber, UsageDataWater.CircuitsNumber, UsageDataWater.InspectionSide, ref err);
             ErrorInfo.ErrorCode = err;
+            if (err != 0) return;
 
             _calculatedHydrPd = calculateWaterDp(UsageDataWater.RowsNumber, UsageDataWater.CircuitsNumber);
             calculateAirDp(_dryRatio, ref _dryAirPressureDrop, ref _wetAirPressureDrop);

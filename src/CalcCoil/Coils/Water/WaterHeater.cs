@@ -185,6 +185,7 @@ namespace CalcCoil.Coils.Water
             WaterCoilDimensions.geometryCalc(UsageDataWater.FreezingSensor,
                 UsageDataWater.RowsNumber, UsageDataWater.CircuitsNumber, UsageDataWater.InspectionSide, ref errorCode);
             ErrorInfo.ErrorCode = errorCode;
+            if (errorCode != 0) return;
 
             _calculatedHydrPd = calculateWaterDp(UsageDataWater.RowsNumber, UsageDataWater.CircuitsNumber);
             calculateAirDp(1.0, ref _dryAirPressureDrop, ref _wetAirPressureDrop); 
