@@ -47,8 +47,7 @@ namespace CalcCoil.Coils.Glycol
                 {
                     WaterHeater.UsageData.SetRowsCircuits(m, itemCircs);
                     WaterCooler.UsageData.SetRowsCircuits(m, itemCircs);
-                    CalculateRowsCircuits(0);
-                    if (WaterHeater.WaterResults.CalculatedWaterPressureDrop + WaterCooler.WaterResults.CalculatedWaterPressureDrop < system_pd)
+                    if (CalculateRowsCircuits(0) && WaterHeater.WaterResults.CalculatedWaterPressureDrop + WaterCooler.WaterResults.CalculatedWaterPressureDrop < system_pd)
                     {
                         solutionFound = true;
                         break;
@@ -84,8 +83,7 @@ namespace CalcCoil.Coils.Glycol
                     {
                         WaterHeater.UsageData.SetRowsCircuits(i, item);
                         WaterCooler.UsageData.SetRowsCircuits(i, item);
-                        CalculateRowsCircuits(mode);
-                        if (WaterHeater.WaterResults.CalculatedWaterPressureDrop + WaterCooler.WaterResults.CalculatedWaterPressureDrop < system_pd)
+                        if (CalculateRowsCircuits(mode) && WaterHeater.WaterResults.CalculatedWaterPressureDrop + WaterCooler.WaterResults.CalculatedWaterPressureDrop < system_pd)
                         {
                             solutionFound = true;
                             break;
@@ -116,7 +114,7 @@ namespace CalcCoil.Coils.Glycol
             CalculateHeaterCooler();
         }
 
-        private void CalculateRowsCircuits(int mode)
+        private bool CalculateRowsCircuits(int mode)
         {
             double waterTemp = 0;
             double glycolFreezeTemp = CommonCoilCalculation.GetFluidFreezingTemperature(
@@ -129,7 +127,7 @@ namespace CalcCoil.Coils.Glycol
             if (waterTemp == -100) //solution not found
             {
                 solutionFound = false;
-                return;
+                return false;
             }
 
             double waterTempMinusOne = Math.Min((double)WaterHeater.InputData.WaterParametersOut.Temperature, waterTemp);
@@ -144,6 +142,7 @@ namespace CalcCoil.Coils.Glycol
             WaterCooler.InputData.WaterParametersOut.setTemperature(waterTempPlusOne);
 
             CalculateHeaterCooler();
+            return true;
         }
 
         private double firstguess()
