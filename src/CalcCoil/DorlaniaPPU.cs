@@ -137,7 +137,7 @@ namespace CalcCoil
             else if (pressDiff >= 10) //pressDiff in kPa
             {
                valvePD = pressDiff - (0.001 * elevation * pressLoss);
-               if (valvePD > pressDiff) {ErrorCode = 244; return; }
+               if (valvePD <= 0) {ErrorCode = 244; return; }
             }
             else {ErrorCode = 241; return; } 
 

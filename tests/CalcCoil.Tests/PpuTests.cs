@@ -68,6 +68,8 @@ namespace CalcCoil.Tests
         {
             Assert.Equal(216, new DorlaniaPPU(20, 1, 70, 50, 15, 0, 0, 0, 1, 70, 1, 0).ErrorCode);
             Assert.Equal(241, new DorlaniaPPU(20, 1, 70, 50, 15, 5, 0, 0, 0, 0, 1, 0).ErrorCode);
+            // 10 m at 3000 Pa/m take 30 kPa of the 20 kPa available
+            Assert.Equal(244, new DorlaniaPPU(20, 1, 70, 50, 15, 20, 10, 3000, 0, 0, 1, 0).ErrorCode);
         }
     }
 
