@@ -647,11 +647,11 @@ namespace CalcCoil
             {
                 if (angleHeightAABB[j, 0] == topSideHeight)
                 {
-                    bendMinusC = (int)angleHeightAABB[j, 1];
+                    bendMinusC = angleHeightAABB[j, 1];
                 }
                 if (angleHeightAABB[j, 0] == bottomSideHeight)
                 {
-                    bendPlusC = (int)angleHeightAABB[j, 1];
+                    bendPlusC = angleHeightAABB[j, 1];
                 }
             }
 

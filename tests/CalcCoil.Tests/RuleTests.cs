@@ -121,10 +121,10 @@ namespace CalcCoil.Tests
         [Fact]
         public void EqualTopAndBottomAnglesBothCountTheirBend()
         {
-            // 3 rows, 42 mm header: both sides drilled at 15°, x0 = xp0 = round((21 + 16) * sin 15°, 1) = 9.6 mm
+            // 3 rows, 42 mm header: both sides drilled at 15°, x0 = xp0 = round((21 + 16.97) * sin 15°, 1) = 9.8 mm
             int[] collector = CommonCoilCalculation.ManifoldDimensions(0, 0.042, false, 3, 10, 0, 15);
 
-            Assert.Equal(new[] { 0, 30, 71, 29, 130 }, collector);
+            Assert.Equal(new[] { 0, 29, 72, 29, 130 }, collector);
         }
     }
 

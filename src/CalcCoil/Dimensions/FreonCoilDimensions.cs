@@ -591,7 +591,7 @@ namespace CalcCoil.Dimensions
             for (int i = 0; i < Bkampas.GetLength(0); i++)
                 if (Bkampas[i, 0] == IStempsKolektorius)
                 {
-                    bk1 = (int)Bkampas[i, 1];
+                    bk1 = Bkampas[i, 1];
                 }
             IStempsKol1 = Math.Round((inHeaderSize[0] / 2 + bk1) * Tangens(IStempsKolektorius) / Math.Sqrt(Math.Pow(Tangens(IStempsKolektorius), 2) + 1), 1, MidpointRounding.AwayFromZero);
             IStempsKol2 = Math.Round((outHeaderSize[0] / 2 + bk1) * Tangens(IStempsKolektorius) / Math.Sqrt(Math.Pow(Tangens(IStempsKolektorius), 2) + 1), 1, MidpointRounding.AwayFromZero);
