@@ -107,7 +107,9 @@ namespace CalcCoil.States
                 ? AtPT(condensingPressure, usageData.CondensationTemperature - usageData.Subcooling)
                 : Saturated(condensingPressure, 0);
             Point6ss = Saturated(SaturationPressure(usageData.EvaporationTemperature), 1);
-            Point61 = AtPT(Point6ss.Pressure, Point6ss.Temperature + usageData.Superheating);
+            Point61 = usageData.Superheating > 0
+                ? AtPT(Point6ss.Pressure, Point6ss.Temperature + usageData.Superheating)
+                : Saturated(Point6ss.Pressure, 1);
             EvaporatorCycleFix(hydrPd);
         }
 
