@@ -56,15 +56,7 @@ namespace CalcCoil.Dimensions
             bool thickFoil = false)
             : base(geometryType, finnedHeight, finnedLength, overallHeight, overallLength, finPitch, foilType, topbottomflange, connectionLength, coilType, prefCasingDepth, thickFoil)
         {
-            if (connectionSize == 0)
-            {
-                connectionSizeAuto = true;
-            }
-            else
-            {
-                ConnectionSize = connectionSize;
-                connectionSizeAuto = ConnectionSize == 0;
-            }
+            setConnectionSize(connectionSize);
         }
 
         internal void setConnectionSize(double connectionSize)
